@@ -1,0 +1,12 @@
+using System.Windows.Forms;
+
+namespace DALNOREX
+{
+    public partial class ConnectionInfo : Form
+    {
+        public ConnectionInfo()
+        {
+            InitializeComponent();
+        }
+    }
+}
