@@ -513,7 +513,7 @@ namespace DALNOREX
                                                 break;
                                             }
 
-                                            GARLADEXDataSet TempDBData	= new GARLADEXDataSet();					// Datenspeicher
+                                            GDEOBIDataSet TempDBData	= new GDEOBIDataSet();					// Datenspeicher
                                             string SQL_Datenbank		= "SELECT * FROM TabelleNst";			// "Standart" Sql-Befehl
                                             System.Data.OleDb.OleDbConnection myConnect	= new System.Data.OleDb.OleDbConnection();						    // die eigentliche Verbindung zum DB
                                             System.Data.OleDb.OleDbDataAdapter myAdapter = new System.Data.OleDb.OleDbDataAdapter(SQL_Datenbank,myConnect);	// Korreliert DataSet mit DB - Verbindung
