@@ -252,10 +252,11 @@ namespace DALNOREX
         }
 
         /// <summary>
-        /// Reads TabelleNst into the extension list.
+        /// Reads TabelleNst into the extension list; the selected extensions stay selected.
         /// </summary>
         internal void LeseNebenstellen()
         {
+            List<int> auswahl = new List<int>(AusgewNst);
             OleDbConnection verbindung = new OleDbConnection();
             try
             {
@@ -264,6 +265,14 @@ namespace DALNOREX
                 DataTable nebenstellen = new DataTable("TabelleNst");
                 new OleDbDataAdapter("SELECT * FROM TabelleNst ORDER BY Nst", verbindung).Fill(nebenstellen);
                 this.gridNst.DataSource = nebenstellen;
+                if (auswahl.Count > 0)
+                {
+                    this.gridNst.ClearSelection();
+                    foreach (DataGridViewRow zeile in this.gridNst.Rows)
+                    {
+                        zeile.Selected = auswahl.Contains(Convert.ToInt32(zeile.Cells["Nst"].Value));
+                    }
+                }
             }
             catch (Exception ex)
             {
@@ -465,7 +474,6 @@ namespace DALNOREX
                     Meldung("Nst. " + nst + ": " + ex.Message, true);
                 }
             }
-            this.LeseNebenstellen();
         }
     }
 }
