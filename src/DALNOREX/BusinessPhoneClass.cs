@@ -419,7 +419,8 @@ namespace DALNOREX
                             Kosten = KostenPP * Einheiten;
                             myTableRow["GesKosten"] = GesKosten;
                             myTableRow["Einheiten"] = (GesEinheiten + Einheiten).ToString();
-                            DateTime myDT = new DateTime(Jahr, Monat, Tag, Stunde, Minute, 0);
+                            // The record carries a two-digit year, e.g. 26 for 2026.
+                            DateTime myDT = new DateTime(2000 + Jahr, Monat, Tag, Stunde, Minute, 0);
                             // The date and the cost are placed in the SQL text in their
                             // culture-dependent string forms; only the duration and the number are
                             // passed as parameters.

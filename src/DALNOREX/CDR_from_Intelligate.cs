@@ -610,9 +610,8 @@ namespace DALNOREX
                                 kosten = geb * Einheiten;
                                 rw["GesKosten"] = geskeosten;
                                 rw["Einheiten"] = (Euu + Einheiten).ToString();
-                                // The two-digit year from the record is used unchanged, so 24
-                                // gives year 24, not 2024.
-                                DateTime Wann = new DateTime(jahr, monat, Tag, Stunde, Minute,0);
+                                // The record carries a two-digit year, so 24 gives 2024.
+                                DateTime Wann = new DateTime(2000 + jahr, monat, Tag, Stunde, Minute,0);
                                 // The phone number goes in through the OleDb "?" placeholder, so
                                 // it is bound by position to the single parameter added below, and
                                 // the parameter name has no effect.

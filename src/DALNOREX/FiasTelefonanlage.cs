@@ -544,7 +544,8 @@ namespace DALNOREX
 
 
                             //Gesprächsübersicht
-                            DateTime wann = new DateTime(jahr, monat, tag, stunde, minute, 0);
+                            // The record carries a two-digit year, e.g. 26 for 2026.
+                            DateTime wann = new DateTime(2000 + jahr, monat, tag, stunde, minute, 0);
 
                             // The call entry is inserted straight away on the open connection,
                             // while the TabelleNst changes are only saved by the Update at the
