@@ -777,13 +777,11 @@ namespace CilVonNach
             int i = 0;
             Byte[] b = new Byte[512];
             bool veraendert = false;
-            char checksumload = (char)0;
             int outlength = inString.Length;
             int n = 0;
             int m = 0;
-            // The loop stops before the last character. That character is neither converted nor
-            // copied. When the string changed, an XOR checksum replaces it.
-            while (n < inString.Length - 1)
+            // Every character is converted; the result has the same length as the input.
+            while (n < inString.Length)
             {
                 // Both Unicode and older code-page values of the umlauts are mapped to plain
                 // letters. Any other character above 127 becomes '?'.
@@ -815,11 +813,8 @@ namespace CilVonNach
             if (veraendert)
             {
                 // The buffer holds 512 bytes, so a name longer than 512 characters overflows the
-                // index. The checksum is taken from the second character on.
-                inString = Encoding.Default.GetString(b, 0, outlength - 1);
-                for (int j = 1; j < inString.Length; j++)
-                    checksumload ^= inString[j];
-                inString += checksumload;
+                // index.
+                inString = Encoding.Default.GetString(b, 0, outlength);
             }
         }
         /// <summary>

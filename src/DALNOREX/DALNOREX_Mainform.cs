@@ -122,7 +122,7 @@ namespace DALNOREX
                 this.BeginInvoke(new Action<string>(this.ZeigeStatus), text);
                 return;
             }
-            this.statusText.Text = (TelOK ? "Telefonanlage OK - " : "Telefonanlage ? - ") + text;
+            this.statusText.Text = text;
         }
 
         /// <summary>
