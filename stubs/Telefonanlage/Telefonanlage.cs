@@ -208,16 +208,19 @@ internal static class Telefonanlage
     /// </summary>
     private static void IntelliGate(NetworkStream stream, string version)
     {
-        Senden(stream, Zeichen.GetBytes("\r\n"), "Begrüßung");
+        Senden(stream, Zeichen.GetBytes("\r\n"), "(Telnet-Kopf)");
         StringBuilder zeile = new StringBuilder();
         int schritt = 0;
         while (true)
         {
             int zeichen = Lesen(stream);
-            if (schritt == 0 && zeichen == 0x01)
+            if (schritt == 0)
             {
-                Senden(stream, Zeichen.GetBytes("Username:"), "Username:");
-                schritt = 1;
+                if (zeichen == 0x01)
+                {
+                    Senden(stream, Zeichen.GetBytes("Username:"), "Username:");
+                    schritt = 1;
+                }
             }
             else if (zeichen != '\r')
             {
