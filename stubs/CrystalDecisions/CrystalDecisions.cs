@@ -175,6 +175,16 @@ namespace CrystalDecisions.Windows.Forms
             set { parameterFieldInfo = value; RefreshReport(); }
         }
 
+        // The report is laid out when the viewer is shown, after the data source is set.
+        protected override void OnVisibleChanged(EventArgs e)
+        {
+            if (Visible)
+            {
+                RefreshReport();
+            }
+            base.OnVisibleChanged(e);
+        }
+
         public void RefreshReport()
         {
             CrystalDecisions.ReportSource.IReportSource bericht = reportSource as CrystalDecisions.ReportSource.IReportSource;
