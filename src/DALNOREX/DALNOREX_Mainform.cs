@@ -92,13 +92,26 @@ namespace DALNOREX
             {
                 return;
             }
-            if (fenster.InvokeRequired)
+            fenster.ImFenster(fenster.ZeigeMeldung, zeile);
+        }
+
+        /// <summary>
+        /// Runs the action on the window's thread; without a window handle (not yet or no longer
+        /// there) a call from another thread is dropped.
+        /// </summary>
+        private void ImFenster(Action<string> aktion, string text)
+        {
+            if (!this.InvokeRequired)
             {
-                fenster.BeginInvoke(new Action<string>(fenster.ZeigeMeldung), zeile);
+                aktion(text);
+                return;
             }
-            else
+            try
             {
-                fenster.ZeigeMeldung(zeile);
+                this.BeginInvoke(aktion, text);
+            }
+            catch (InvalidOperationException)
+            {
             }
         }
 
@@ -117,12 +130,7 @@ namespace DALNOREX
 
         private void ZeigeStatus(string text)
         {
-            if (this.InvokeRequired)
-            {
-                this.BeginInvoke(new Action<string>(this.ZeigeStatus), text);
-                return;
-            }
-            this.statusText.Text = text;
+            this.ImFenster(status => this.statusText.Text = status, text);
         }
 
         /// <summary>
