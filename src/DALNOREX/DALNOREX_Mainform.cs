@@ -265,30 +265,22 @@ namespace DALNOREX
         internal void LeseNebenstellen()
         {
             List<int> auswahl = new List<int>(AusgewNst);
-            OleDbConnection verbindung = new OleDbConnection();
             try
             {
-                verbindung.ConnectionString = Conf.GDE_Connectionstring;
-                verbindung.Open();
-                DataTable nebenstellen = new DataTable("TabelleNst");
-                new OleDbDataAdapter("SELECT * FROM TabelleNst ORDER BY Nst", verbindung).Fill(nebenstellen);
-                this.gridNst.DataSource = nebenstellen;
-                if (auswahl.Count > 0)
-                {
-                    this.gridNst.ClearSelection();
-                    foreach (DataGridViewRow zeile in this.gridNst.Rows)
-                    {
-                        zeile.Selected = auswahl.Contains(Convert.ToInt32(zeile.Cells["Nst"].Value));
-                    }
-                }
+                this.gridNst.DataSource = Lese("TabelleNst", "SELECT * FROM TabelleNst ORDER BY Nst");
             }
             catch (Exception ex)
             {
                 Meldung(ex.Message, true);
+                return;
             }
-            finally
+            if (auswahl.Count > 0)
             {
-                verbindung.Close();
+                this.gridNst.ClearSelection();
+                foreach (DataGridViewRow zeile in this.gridNst.Rows)
+                {
+                    zeile.Selected = auswahl.Contains(Convert.ToInt32(zeile.Cells["Nst"].Value));
+                }
             }
         }
 
@@ -302,21 +294,29 @@ namespace DALNOREX
             AusgewNst.Sort();
         }
 
-        private static DataTable Lese(string sql, params object[] werte)
+        /// <summary>
+        /// Opens the connection and makes the command; the values go in as parameters in order.
+        /// </summary>
+        private static OleDbCommand Befehl(OleDbConnection verbindung, string sql, object[] werte)
+        {
+            verbindung.ConnectionString = Conf.GDE_Connectionstring;
+            verbindung.Open();
+            OleDbCommand befehl = new OleDbCommand(sql, verbindung);
+            foreach (object wert in werte)
+            {
+                befehl.Parameters.AddWithValue("?", wert);
+            }
+            return befehl;
+        }
+
+        private static DataTable Lese(string tabelle, string sql, params object[] werte)
         {
             OleDbConnection verbindung = new OleDbConnection();
             try
             {
-                verbindung.ConnectionString = Conf.GDE_Connectionstring;
-                verbindung.Open();
-                OleDbCommand befehl = new OleDbCommand(sql, verbindung);
-                foreach (object wert in werte)
-                {
-                    befehl.Parameters.AddWithValue("?", wert);
-                }
-                DataTable tabelle = new DataTable(sql.Split(' ')[3]);
-                new OleDbDataAdapter(befehl).Fill(tabelle);
-                return tabelle;
+                DataTable gelesen = new DataTable(tabelle);
+                new OleDbDataAdapter(Befehl(verbindung, sql, werte)).Fill(gelesen);
+                return gelesen;
             }
             finally
             {
@@ -329,14 +329,7 @@ namespace DALNOREX
             OleDbConnection verbindung = new OleDbConnection();
             try
             {
-                verbindung.ConnectionString = Conf.GDE_Connectionstring;
-                verbindung.Open();
-                OleDbCommand befehl = new OleDbCommand(sql, verbindung);
-                foreach (object wert in werte)
-                {
-                    befehl.Parameters.AddWithValue("?", wert);
-                }
-                befehl.ExecuteNonQuery();
+                Befehl(verbindung, sql, werte).ExecuteNonQuery();
             }
             catch (Exception ex)
             {
@@ -348,90 +341,75 @@ namespace DALNOREX
             }
         }
 
-        internal void buttonCheckIn_Click(object sender, EventArgs e)
+        /// <summary>
+        /// Runs the order for every selected extension, then refreshes the list.
+        /// </summary>
+        private void FuerAusgewaehlte(Action<int> auftrag)
         {
             foreach (int nst in AusgewNst.ToArray())
+            {
+                auftrag(nst);
+            }
+            this.LeseNebenstellen();
+        }
+
+        internal void buttonCheckIn_Click(object sender, EventArgs e)
+        {
+            this.FuerAusgewaehlte(nst =>
             {
                 this.telefon.TelCheckIn(nst, this.textName.Text, this.checkAmt.Checked, this.checkDurchwahl.Checked, this.checkZiZi.Checked, (int)this.numSprache.Value);
                 Schreibe("UPDATE TabelleNst SET Name = ?, Eingecheckt = ?, CheckIn = ?, GesKosten = 0, Einheiten = 0 WHERE Nst = ?", this.textName.Text, true, DateTime.Now.ToString(), nst);
                 Schreibe("UPDATE TabelleGsp SET Typ = 1 WHERE Nst = ?", nst);
-            }
-            this.LeseNebenstellen();
+            });
         }
 
         internal void buttonUpdate_Click(object sender, EventArgs e)
         {
-            foreach (int nst in AusgewNst.ToArray())
+            this.FuerAusgewaehlte(nst =>
             {
                 this.telefon.Update(nst, this.textName.Text, this.checkAmt.Checked, this.checkDurchwahl.Checked, this.checkZiZi.Checked, (int)this.numSprache.Value);
                 Schreibe("UPDATE TabelleNst SET Name = ? WHERE Nst = ?", this.textName.Text, nst);
-            }
-            this.LeseNebenstellen();
+            });
         }
 
         internal void buttonCheckOut_Click(object sender, EventArgs e)
         {
-            foreach (int nst in AusgewNst.ToArray())
+            this.FuerAusgewaehlte(nst =>
             {
                 this.telefon.TelCheckOut(nst);
                 string jetzt = DateTime.Now.ToString();
                 Schreibe("UPDATE TabelleNst SET Eingecheckt = ?, CheckOut = ?, LastCheckOut = ? WHERE Nst = ?", false, jetzt, jetzt, nst);
-            }
-            this.LeseNebenstellen();
+            });
         }
 
         internal void buttonNachrichtEin_Click(object sender, EventArgs e)
         {
-            foreach (int nst in AusgewNst.ToArray())
-            {
-                this.telefon.SendeNachricht(nst, "");
-            }
-            this.LeseNebenstellen();
+            this.FuerAusgewaehlte(nst => this.telefon.SendeNachricht(nst, ""));
         }
 
         internal void buttonNachrichtAus_Click(object sender, EventArgs e)
         {
-            foreach (int nst in AusgewNst.ToArray())
-            {
-                this.telefon.LoescheNachricht(nst);
-            }
-            this.LeseNebenstellen();
+            this.FuerAusgewaehlte(nst => this.telefon.LoescheNachricht(nst));
         }
 
         internal void buttonWeckruf_Click(object sender, EventArgs e)
         {
-            foreach (int nst in AusgewNst.ToArray())
-            {
-                this.telefon.SetzeWeckzeit(nst, (int)this.numStunde.Value, (int)this.numMinute.Value);
-            }
-            this.LeseNebenstellen();
+            this.FuerAusgewaehlte(nst => this.telefon.SetzeWeckzeit(nst, (int)this.numStunde.Value, (int)this.numMinute.Value));
         }
 
         internal void buttonWeckrufLoeschen_Click(object sender, EventArgs e)
         {
-            foreach (int nst in AusgewNst.ToArray())
-            {
-                this.telefon.LoeschWeckruf(nst);
-            }
-            this.LeseNebenstellen();
+            this.FuerAusgewaehlte(nst => this.telefon.LoeschWeckruf(nst));
         }
 
         internal void buttonTelZustand_Click(object sender, EventArgs e)
         {
-            foreach (int nst in AusgewNst.ToArray())
-            {
-                this.telefon.GetPhoneState(nst);
-            }
-            this.LeseNebenstellen();
+            this.FuerAusgewaehlte(nst => this.telefon.GetPhoneState(nst));
         }
 
         internal void buttonGastDaten_Click(object sender, EventArgs e)
         {
-            foreach (int nst in AusgewNst.ToArray())
-            {
-                this.telefon.GetGuestData(nst);
-            }
-            this.LeseNebenstellen();
+            this.FuerAusgewaehlte(nst => this.telefon.GetGuestData(nst));
         }
 
         private void buttonAktualisieren_Click(object sender, EventArgs e)
@@ -466,9 +444,9 @@ namespace DALNOREX
                 AusgewNst.RemoveAt(0);
                 try
                 {
-                    DataTable nebenstelle = Lese("SELECT * FROM TabelleNst WHERE Nst = ?", nst);
+                    DataTable nebenstelle = Lese("TabelleNst", "SELECT * FROM TabelleNst WHERE Nst = ?", nst);
                     DataSet daten = new DataSet("GDEOBI");
-                    daten.Tables.Add(Lese("SELECT * FROM TabelleGsp WHERE Nst = ? AND Typ = 0 ORDER BY ID", nst));
+                    daten.Tables.Add(Lese("TabelleGsp", "SELECT * FROM TabelleGsp WHERE Nst = ? AND Typ = 0 ORDER BY ID", nst));
                     DataRow zeile = nebenstelle.Rows[0];
                     DALNOREX_BerichtForm form = new DALNOREX_BerichtForm(bericht, Conf.Vorschau, nst.ToString(), zeile["Name"].ToString(), "", "", "", zeile["CheckIn"].ToString(), Convert.ToDouble(zeile["GesKosten"] is DBNull ? 0 : zeile["GesKosten"]).ToString("0.00"), daten, false);
                     form.Show(this);

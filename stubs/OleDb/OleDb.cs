@@ -7,7 +7,7 @@ using Mono.Data.Sqlite;
 
 namespace System.Data.OleDb
 {
-    public class OleDbConnection : IDisposable
+    public class OleDbConnection
     {
         internal readonly SqliteConnection Inner = new SqliteConnection();
         private string connectionString = "";
@@ -32,8 +32,6 @@ namespace System.Data.OleDb
         public void Open() { Inner.Open(); }
 
         public void Close() { Inner.Close(); }
-
-        public void Dispose() { Inner.Dispose(); }
     }
 
     public class OleDbParameterCollection
@@ -52,7 +50,7 @@ namespace System.Data.OleDb
         }
     }
 
-    public class OleDbCommand : IDisposable
+    public class OleDbCommand
     {
         internal readonly SqliteCommand Inner;
         public readonly OleDbParameterCollection Parameters;
@@ -73,8 +71,6 @@ namespace System.Data.OleDb
         public int ExecuteNonQuery() { return Inner.ExecuteNonQuery(); }
 
         public OleDbDataReader ExecuteReader() { return new OleDbDataReader(Inner.ExecuteReader()); }
-
-        public void Dispose() { Inner.Dispose(); }
     }
 
     public class OleDbDataReader
