@@ -136,7 +136,7 @@ namespace DALNOREX
         /// <summary>
         /// Creates the classes of the links chosen in the settings and sets them going.
         /// </summary>
-        internal void StarteAnlage()
+        private void StarteAnlage()
         {
             if (Conf.BP)
             {
@@ -213,12 +213,12 @@ namespace DALNOREX
             }
         }
 
-        internal void timerSekunde_Tick(object sender, EventArgs e)
+        private void timerSekunde_Tick(object sender, EventArgs e)
         {
             this.ZeigeStatus(this.businessPhone.alle_MS_Sec());
         }
 
-        internal void timer100ms_Tick(object sender, EventArgs e)
+        private void timer100ms_Tick(object sender, EventArgs e)
         {
             if (this.intelliGate != null)
             {
