@@ -56,10 +56,16 @@ namespace System.IO.Ports
                 }
                 return gelesen;
             }
-            catch (IOException ex) when (ex.InnerException is SocketException && ((SocketException)ex.InnerException).SocketErrorCode == SocketError.TimedOut)
+            catch (IOException ex) when (ex.InnerException is SocketException && IstTimeout(((SocketException)ex.InnerException).SocketErrorCode))
             {
                 throw new TimeoutException("Der Vorgang hat das Timeout überschritten.");
             }
+        }
+
+        // Mono reports an expired receive timeout as WouldBlock, .NET as TimedOut.
+        private static bool IstTimeout(SocketError fehler)
+        {
+            return fehler == SocketError.TimedOut || fehler == SocketError.WouldBlock;
         }
 
         public void Write(byte[] buffer, int offset, int count)
