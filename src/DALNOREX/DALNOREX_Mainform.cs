@@ -434,7 +434,7 @@ namespace DALNOREX
 
         /// <summary>
         /// Opens the report form for each selected extension in turn; the form clears AusgewNst
-        /// when the user cancels a failed print job.
+        /// when the user cancels a failed print job. Afterwards AusgewNst again holds the grid's selection.
         /// </summary>
         private void Berichte(BERICHT bericht)
         {
@@ -460,6 +460,7 @@ namespace DALNOREX
                     Meldung("Nst. " + nst + ": " + ex.Message, true);
                 }
             }
+            this.gridNst_SelectionChanged(this, EventArgs.Empty);
         }
     }
 }

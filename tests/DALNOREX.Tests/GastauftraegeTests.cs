@@ -110,7 +110,7 @@ namespace DALNOREX.Tests
                 {
                 fenster.buttonSumRech_Click(null, EventArgs.Empty);
 
-                Assert.Empty(DALNOREX_Mainform.AusgewNst);
+                Assert.Equal(new[] { 101 }, DALNOREX_Mainform.AusgewNst);
                 Form vorschau = Application.OpenForms.OfType<DALNOREX_BerichtForm>().Single(form => !form.IsDisposed);
                 string text = vorschau.Controls[0].Controls[0].Text;
                 Assert.Contains("ReportSumRe.rpt", text);
