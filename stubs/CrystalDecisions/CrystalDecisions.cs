@@ -1,6 +1,7 @@
 // Stand-in for the Crystal Reports renderer, which is not to be had here. It keeps what the
 // code hands a report (its name, parameter values and data set) and shows that as plain text;
-// printing writes the same text to a file named after the printer in the temp folder.
+// printing writes the same text to a file named after the printer in the temp folder, or to
+// Standarddrucker.txt there when no printer is named (the default printer).
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -107,7 +108,7 @@ namespace CrystalDecisions.CrystalReports.Engine
         {
             if (string.IsNullOrEmpty(drucker))
             {
-                throw new InvalidOperationException("Kein Drucker angegeben.");
+                drucker = "Standarddrucker";
             }
             File.AppendAllText(Path.Combine(Path.GetTempPath(), drucker + ".txt"), text + "\f" + Environment.NewLine);
         }
@@ -194,12 +195,7 @@ namespace CrystalDecisions.Windows.Forms
         public void PrintReport()
         {
             CrystalDecisions.ReportSource.IReportSource bericht = (CrystalDecisions.ReportSource.IReportSource)reportSource;
-            string drucker = bericht.PrinterName;
-            if (string.IsNullOrEmpty(drucker))
-            {
-                drucker = new System.Drawing.Printing.PrinterSettings().PrinterName;
-            }
-            CrystalDecisions.CrystalReports.Engine.ReportDocument.Drucke(drucker, bericht.Text(parameterFieldInfo));
+            CrystalDecisions.CrystalReports.Engine.ReportDocument.Drucke(bericht.PrinterName, bericht.Text(parameterFieldInfo));
         }
     }
 }
