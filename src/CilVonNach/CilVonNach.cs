@@ -387,7 +387,7 @@ namespace CilVonNach
                             }       // for j += 2
                             // Wurde die Anzahl der Einheiten übergeben, so werden sie verwendet,
                             // andernfalls müssen sie berechnet werden.
-                            if ((int)(TA * 10000) % 100 > 0)
+                            if ((int)Math.Round(TA * 10000) % 100 > 0)
                                 TA = TA + 0.005;
                             TA = Math.Round(TA, 2);
 
@@ -410,10 +410,10 @@ namespace CilVonNach
                                         // This works in whole cents and rounds the pulse count up
                                         // on any remainder. For example, TA 2.51 with 0.20 per
                                         // pulse gives 251 / 20 = 12 with rest 11, so 13 pulses. A
-                                        // KostenPerPulse below 0.01 truncates to a divisor of 0
+                                        // KostenPerPulse of 0.005 or less rounds to a divisor of 0
                                         // and throws DivideByZeroException.
-                                        rest = ((int)(TA * 100) % (int)(KostenPerPulse * 100));
-                                        iMP = ((int)(TA * 100) / (int)(KostenPerPulse * 100));
+                                        rest = ((int)Math.Round(TA * 100) % (int)Math.Round(KostenPerPulse * 100));
+                                        iMP = ((int)Math.Round(TA * 100) / (int)Math.Round(KostenPerPulse * 100));
                                         if (rest > 0)
                                             iMP++;
                                     }
@@ -592,9 +592,9 @@ namespace CilVonNach
                             }
                             // The name goes into a 35-character field. The language number is
                             // reduced to 3 digits and the one-digit field to 1 digit by max, which
-                            // is a remainder. For example, 1234 % 100 gives 34.
+                            // is a remainder. For example, 1234 % 1000 gives 234.
                             s1 = NameGast.PadRight(35, ' ') + " " + inDatum + " " + outDatum + " {0,3:000} {1,1:0} ";
-                            s2 = string.Format(s1, max(100, xPCk), max(10, iDU));
+                            s2 = string.Format(s1, max(1000, xPCk), max(10, iDU));
                             s1 = Head(10, Nummer).PadRight(24) + s2;
                             // A date like "240315" becomes "24.03.15" before ToDateTime. How that
                             // parses depends on the current culture. A failure goes to the outer
@@ -713,8 +713,7 @@ namespace CilVonNach
                     {
                     }
                     s1 = NameGast.PadRight(35, ' ') + " " + inDatum + " " + outDatum + " {0,3:000} {1,1:0} ";
-                    // Here the language number is reduced to 3 digits with % 1000, against % 100
-                    // for check-in.
+                    // Here, as for check-in, the language number is reduced to 3 digits with % 1000.
                     s2 = string.Format(s1, max(1000, xPCk), max(10, iDU));
                     s1 = Head(20, Nummer).PadRight(24) + s2;
                     inDatum = inDatum.Insert(4, "."); inDatum = inDatum.Insert(2, ".");
@@ -831,13 +830,12 @@ namespace CilVonNach
                 {
                     // Fields are matched by their first two characters. The rest of the field is
                     // the value. The first match wins.
-                    if (zeilen[i].Substring(0, 2) == welche)
+                    if (zeilen[i].Length >= 2 && zeilen[i].Substring(0, 2) == welche)
                     {
                         return zeilen[i].Substring(2);
                     }
                 }
-                // A missing field yields "". An empty field makes Substring throw, which is
-                // caught, so the result is also "".
+                // A missing field yields "". Fields shorter than two characters are skipped.
                 return "";
             }
             catch
@@ -1038,9 +1036,7 @@ namespace CilVonNach
                     sendstring = sendstring + "|TI" + now.ToString("HHmmss");
                 if (PrPara("GC", "RN"))
                     sendstring = sendstring + "|RN" + RoomNr.ToString();
-                // Several optional fields here check the GI entry rather than GC. They are sent
-                // only if the GI entry lists them.
-                if (PrPara("GI", "GN"))
+                if (PrPara("GC", "GN"))
                     sendstring = sendstring + "|GN" + Name;
                 if (PrPara("GC", "CS"))
                     sendstring = sendstring + "|CS3";            // reserviert 
@@ -1052,25 +1048,25 @@ namespace CilVonNach
                     sendstring = sendstring + "|GD" + outDate.ToString("yyMMdd");
                 if (PrPara("GC", "GL"))
                     sendstring = sendstring + "|GL" + sprachtxt;
-                if (PrPara("GI", "GF"))
+                if (PrPara("GC", "GF"))
                     sendstring = sendstring + "|GF";
-                if (PrPara("GI", "GT"))
+                if (PrPara("GC", "GT"))
                     sendstring = sendstring + "|GT";
-                if (PrPara("GI", "G#"))
+                if (PrPara("GC", "G#"))
                     sendstring = sendstring + "|G#1";            // Personen im Zimmer
-                if (PrPara("GI", "GV"))
+                if (PrPara("GC", "GV"))
                     sendstring = sendstring + "|GV0";
-                if (PrPara("GI", "GG"))
+                if (PrPara("GC", "GG"))
                     sendstring = sendstring + "|GG0";
-                if (PrPara("GI", "NP"))
+                if (PrPara("GC", "NP"))
                     sendstring = sendstring + "|NPN";           // Close user
-                if (PrPara("GI", "TV"))
+                if (PrPara("GC", "TV"))
                     sendstring = sendstring + "|TV";
-                if (PrPara("GI", "VR"))
+                if (PrPara("GC", "VR"))
                     sendstring = sendstring + "|VR";            // Voicemail 
-                if (PrPara("GI", "A0"))
+                if (PrPara("GC", "A0"))
                     sendstring = sendstring + "|A0";
-                if (PrPara("GI", "A1"))
+                if (PrPara("GC", "A1"))
                     sendstring = sendstring + "|A1";
 
                 sendstring = sendstring + "|";
@@ -1268,10 +1264,8 @@ namespace CilVonNach
                         sendstring = sendstring + "|TI" + now.ToString("HHmmss");
                     if (PrPara("RE", "RN"))
                         sendstring = sendstring + "|RN" + RoomNr.ToString();
-                    // This field already ends with '|', so together with the closing '|' below the
-                    // record ends in "||".
                     if (PrPara("RE", "ML"))
-                        sendstring = sendstring + "|MLY|";
+                        sendstring = sendstring + "|MLY";
 
 
                     sendstring = sendstring + "|";
@@ -1281,7 +1275,7 @@ namespace CilVonNach
                         LfNr++;
                         LfNr %= 999;
                         return string.Format("{0,2:00} {1,3:000} {2,-6} {3,-4} {4,-4} ",
-                            31, LfNr, now.ToString("yyMMdd"), now.ToString("HHmmss"), RoomNr);
+                            31, LfNr, now.ToString("yyMMdd"), now.ToString("HHmm"), RoomNr);
                     }
                     else
                     {
@@ -1321,7 +1315,7 @@ namespace CilVonNach
                     if (PrPara("RE", "RN"))
                         sendstring = sendstring + "|RN" + RoomNr.ToString();
                     if (PrPara("RE", "ML"))
-                        sendstring = sendstring + "|MLN|";
+                        sendstring = sendstring + "|MLN";
 
 
                     sendstring = sendstring + "|";
@@ -1330,10 +1324,8 @@ namespace CilVonNach
                     {
                         LfNr++;
                         LfNr %= 999;
-                        // The date here is written as ddMMyy and the time as HHmmss, unlike the
-                        // yyMMdd/HHmm used in the other lines.
                         return string.Format("{0,2:00} {1,3:000} {2,-6} {3,-4} {4,-4} ",
-                            32, LfNr, now.ToString("ddMMyy"), now.ToString("HHmmss"), RoomNr.ToString());
+                            32, LfNr, now.ToString("yyMMdd"), now.ToString("HHmm"), RoomNr.ToString());
                     }
                     else
                     {
@@ -1398,7 +1390,7 @@ namespace CilVonNach
         {
             for (int i = 0; i < Wo.Length; i++)
             {
-                if (Wo[i].Substring(0, 2).ToUpper() == Was.ToUpper())
+                if (Wo[i].Length >= 2 && Wo[i].Substring(0, 2).ToUpper() == Was.ToUpper())
                 {
                     return Wo[i].Substring(2);
                 }

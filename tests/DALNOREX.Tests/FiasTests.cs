@@ -133,6 +133,7 @@ namespace DALNOREX.Tests
             zeile = cil.NachCil("PS|RN102|DA261214|TI103000|MP5|TA9999|", true, true, 0.06, 10000);
             Assert.Equal("102  00001 0005", zeile.Substring(19, 15));
             Assert.Equal("0,30", zeile.Substring(91, 11).Trim());
+            Assert.Equal("0002", cil.NachCil("PS|RN103|DA261214|TI103000|DU60|TA5800|", true, true, 0.29, 10000).Substring(30, 4));
             Assert.Empty(gesendet);
             Assert.Equal("ERROR 3", cil.NachCil("XX|RN101|", true, true, 0.06, 10000));
         }
