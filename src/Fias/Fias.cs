@@ -164,7 +164,10 @@ namespace Fias
                     if (socket != null)
                     {
                         socket.Close(20000);
-                        Meldung(this, MeldungsTye.MELDUNG, socket.SessionLog);
+                        if (Meldung != null)
+                        {
+                            Meldung(this, MeldungsTye.MELDUNG, socket.SessionLog);
+                        };
                     };
                     IsConnectet = false;
                     if (Meldung != null)
@@ -185,9 +188,12 @@ namespace Fias
                             DateTime rightNow = DateTime.Now;
                             if (IsConnectet)
                             {
-                                sendCommand("LE|DA" + rightNow.ToString("ddMMyy") + "|TI" + rightNow.ToString("HHmm") + "|");
+                                sendCommand("LE|DA" + rightNow.ToString("yyMMdd") + "|TI" + rightNow.ToString("HHmm") + "|");
                             };
-                            Meldung(this, MeldungsTye.MELDUNG, "TCP Server gestopt.");
+                            if (Meldung != null)
+                            {
+                                Meldung(this, MeldungsTye.MELDUNG, "TCP Server gestopt.");
+                            };
                             stoping = true;
                         }
                         else
@@ -270,6 +276,7 @@ namespace Fias
                         {
                             Meldung(this, MeldungsTye.MELDUNG, sslServerHost.ToString() + " FingerPrint ist falsch.");
                         };
+                        socket.Close(20000);
                         return false;
                     };
                     if (Meldung != null)
@@ -342,12 +349,13 @@ namespace Fias
                                             {
                                                 int jj;
                                                 int ee;
-                                                jj = instring.Substring(bg).IndexOf("\x2") + bg;
-                                                ee = instring.Substring(bg).IndexOf("\x3") + bg;
+                                                jj = instring.IndexOf("\x2", bg);
+                                                ee = instring.IndexOf("\x3", bg);
                                                 if (ee < bg)
                                                 {
                                                     break;
                                                 }
+                                                rede = "";
                                                 if (jj > -1 && ee > jj)
                                                 {
                                                     rede = instring.Substring(jj + 1, ee - (jj + 1));
@@ -363,7 +371,10 @@ namespace Fias
                                             }
                                             catch (Exception e)
                                             {
-                                                e.ToString();
+                                                if (Meldung != null)
+                                                {
+                                                    Meldung(this, MeldungsTye.MELDUNG, e.ToString());
+                                                }
                                             }
                                         }
                                     }
@@ -376,7 +387,7 @@ namespace Fias
                                         if (LinkSendeliste.Count > 0)
                                         {
                                             string intosend = LinkSendeliste[0].ToString();
-                                            byte[] bufs = System.Text.Encoding.ASCII.GetBytes((char)0x02 + intosend + (char)0x03);
+                                            byte[] bufs = System.Text.Encoding.UTF8.GetBytes((char)0x02 + intosend + (char)0x03);
                                             if (socket.SendBytes(bufs) == true)
                                             {
                                                 Meldung(this, MeldungsTye.LINK, " > " + OhnePasswort(LinkSendeliste[0].ToString()));
@@ -386,11 +397,14 @@ namespace Fias
                                         else
                                         {
                                             string intosend = Sendeliste[0].ToString();
-                                            byte[] bufs = System.Text.Encoding.ASCII.GetBytes((char)0x02 + intosend + (char)0x03);
+                                            byte[] bufs = System.Text.Encoding.UTF8.GetBytes((char)0x02 + intosend + (char)0x03);
                                             if (socket.SendBytes(bufs) == true)
                                             {
                                                 Meldung(this, MeldungsTye.AUFTRAG, Sendeliste[0].ToString());
-                                                Sendeliste.RemoveAt(0);
+                                                lock (Sendeliste)
+                                                {
+                                                    Sendeliste.RemoveAt(0);
+                                                }
                                             };
                                         };
                                         LinkLebtZeit = 0;
@@ -497,7 +511,7 @@ namespace Fias
                                         IsConnectet = true;
                                         DateTime rightNow = DateTime.Now;
                                         LinkSendeliste.Add("LS" +
-                                                            "|DA" + rightNow.ToString("ddMMyy") +
+                                                            "|DA" + rightNow.ToString("yyMMdd") +
                                                             "|TI" + rightNow.ToString("HHmmss") +
                                                             "|");
                                         if (Meldung != null)
@@ -518,7 +532,7 @@ namespace Fias
                                                 {
                                                     case ETX:
                                                         {
-                                                            Verarbeiten(System.Text.Encoding.ASCII.GetString(buffer, 0, bufferpos));
+                                                            Verarbeiten(System.Text.Encoding.UTF8.GetString(buffer, 0, bufferpos));
                                                             timer = 0;
                                                             break;
                                                         }
@@ -548,12 +562,12 @@ namespace Fias
                                             byte[] msg;
                                             if (LinkSendeliste.Count > 0)
                                             {
-                                                msg = System.Text.Encoding.ASCII.GetBytes(string.Concat((char)STX, LinkSendeliste[0], (char)ETX));
+                                                msg = System.Text.Encoding.UTF8.GetBytes(string.Concat((char)STX, LinkSendeliste[0], (char)ETX));
 
                                             }
                                             else
                                             {
-                                                msg = System.Text.Encoding.ASCII.GetBytes(string.Concat((char)STX, Sendeliste[0], (char)ETX));
+                                                msg = System.Text.Encoding.UTF8.GetBytes(string.Concat((char)STX, Sendeliste[0], (char)ETX));
                                             };
                                             msg[0] = STX;
                                             msg[msg.Length - 1] = ETX;
@@ -574,7 +588,10 @@ namespace Fias
                                                     {
                                                         Meldung(this, MeldungsTye.AUFTRAG, Sendeliste[0]);
                                                     }
-                                                    Sendeliste.RemoveAt(0);
+                                                    lock (Sendeliste)
+                                                    {
+                                                        Sendeliste.RemoveAt(0);
+                                                    }
                                                 };
                                                 timer = 0;
                                             }
@@ -612,7 +629,7 @@ namespace Fias
                                         {
                                             timer = 0;
                                             LinkSendeliste.Add("LA" +
-                                                                "|DA" + DateTime.Now.ToString("ddMMyy") +
+                                                                "|DA" + DateTime.Now.ToString("yyMMdd") +
                                                                 "|TI" + DateTime.Now.ToString("HHmmss") +
                                                                  "|");
                                             Meldung(this, MeldungsTye.MELDUNG, "kein Link Alive seit mehr als 5 Minuten empfangen");
@@ -674,7 +691,10 @@ namespace Fias
             };
             if (IsConnectet)
             {
-                Sendeliste.Add(was);
+                lock (Sendeliste)
+                {
+                    Sendeliste.Add(was);
+                }
             }
             else
             {
@@ -814,7 +834,6 @@ namespace Fias
                         AppliInf.IF = "";
                         AppliInf.Vers = "";
                         AppliInf.RT = "";
-                        AppliName = "";
                         LinkLebt = false;
                         Meldung(this, MeldungsTye.MELDUNG, " Link von Telanlage beendet");
                         break;
@@ -838,7 +857,7 @@ namespace Fias
         {
             for (int i = 0; i < Wo.Length; i++)
             {
-                if (Wo[i].Substring(0, 2).ToUpper() == Was.ToUpper())
+                if (Wo[i].Length >= 2 && Wo[i].Substring(0, 2).ToUpper() == Was.ToUpper())
                 {
                     return Wo[i].Substring(2);
                 };

@@ -142,7 +142,7 @@ internal static class Telefonanlage
 
     /// <summary>
     /// FIAS client: on the program's LS it describes itself (LD, LR, LA), answers the program's
-    /// link-alive, prints every record and sends each typed line as a framed record.
+    /// link-alive, prints every record and sends each typed line as a framed record, in UTF-8.
     /// </summary>
     private static void Fias(NetworkStream stream)
     {
@@ -151,7 +151,7 @@ internal static class Telefonanlage
         {
             lock (stream)
             {
-                Senden(stream, Zeichen.GetBytes("\x02" + satz + "\x03"), satz);
+                Senden(stream, Encoding.UTF8.GetBytes("\x02" + satz + "\x03"), satz);
                 letzter = satz;
             }
         };
@@ -162,21 +162,21 @@ internal static class Telefonanlage
                 sende(satz);
             }
         }) { IsBackground = true }.Start();
-        StringBuilder satzEin = new StringBuilder();
+        System.IO.MemoryStream satzEin = new System.IO.MemoryStream();
         while (true)
         {
             int zeichen = Lesen(stream);
             if (zeichen == STX)
             {
-                satzEin.Clear();
+                satzEin.SetLength(0);
             }
             else if (zeichen != ETX)
             {
-                satzEin.Append((char)zeichen);
+                satzEin.WriteByte((byte)zeichen);
             }
             else
             {
-                string satz = satzEin.ToString();
+                string satz = Encoding.UTF8.GetString(satzEin.ToArray());
                 Console.WriteLine("<- " + satz);
                 string jetzt = "|DA" + DateTime.Now.ToString("yyMMdd") + "|TI" + DateTime.Now.ToString("HHmmss") + "|";
                 if (satz.StartsWith("LS"))

@@ -28,18 +28,18 @@ namespace DALNOREX.Tests
             sende = satz => stream.Write(Encoding.ASCII.GetBytes("\x02" + satz + "\x03"), 0, satz.Length + 2);
             new Thread(() =>
             {
-                StringBuilder satz = new StringBuilder();
+                List<byte> satz = new List<byte>();
                 int zeichen;
                 while ((zeichen = stream.ReadByte()) >= 0)
                 {
                     if (zeichen == 3)
                     {
-                        empfangen.Add(satz.ToString());
+                        empfangen.Add(Encoding.UTF8.GetString(satz.ToArray()));
                         satz.Clear();
                     }
                     else if (zeichen != 2)
                     {
-                        satz.Append((char)zeichen);
+                        satz.Add((byte)zeichen);
                     }
                 }
             }) { IsBackground = true }.Start();
@@ -72,11 +72,11 @@ namespace DALNOREX.Tests
                 using (DALNOREX_Mainform fenster = StarteLink(db, empfangen, out sende, "GI|FLRNGN"))
                 {
                     Telefon telefon = new Telefon();
-                    telefon.TelCheckIn(101, "Huber", true, true, true, 6);
+                    telefon.TelCheckIn(101, "Müller", true, true, true, 6);
                     telefon.TelCheckIn(102, "", true, true, true, 6);
                     telefon.TelCheckOut(101);
 
-                    Assert.Equal("GI|RN101|GNHuber|", Naechster(empfangen));
+                    Assert.Equal("GI|RN101|GNMüller|", Naechster(empfangen));
                     Assert.Equal("GI|RN102|GNZimmer|", Naechster(empfangen));
                     Assert.True(Datenbank.Warte(() => db.Log.Contains("GO dieser Recordtype wird nicht unterstüzt.")));
                     Assert.True(Datenbank.Warte(() => db.Lese("SELECT * FROM TabAuftraege").Count == 0));
