@@ -15,7 +15,7 @@ namespace DALNOREX
     {
         /// <summary>
         /// Set to true by the constructor and never reset in the shown code, so SaveAppSettings
-        /// always writes the file and always returns true.
+        /// always writes the file and returns true unless the write fails.
         /// </summary>
         private bool appSettingsChanged;
         
@@ -139,9 +139,9 @@ namespace DALNOREX
                 }
                 catch (Exception ex)
                 {
-                    // Failures are shown to the user and swallowed; the return value still reports
-                    // appSettingsChanged, not whether the write succeeded.
+                    // Failures are shown to the user and reported as false.
                     System.Windows.Forms.MessageBox.Show(ex.Message);
+                    return false;
                 }
                 finally
                 {

@@ -67,9 +67,9 @@ namespace DALNOREX
         /// This handles one received record. Buffer starts with STX at index 0, so the type sits at
         /// offsets 1–2, the record number at 4–6, yyMMdd at 8–13, HHmm at 15–18 and the extension
         /// at 20–23. Len is the raw byte count including STX, ETX and the checksum, and it selects
-        /// the call-record layout. The method returns false only on a header parse failure or a
-        /// call-record parse failure, which makes the caller send NACK. Database errors are shown
-        /// in a message box, yet the method still returns true, so the record is acknowledged.
+        /// the call-record layout. The method returns false on a header or call-record parse failure
+        /// and on a database error, which is also shown in a message box; the caller then sends
+        /// NACK.
         /// </summary>
         private bool DatenBehandeln(string Buffer, int Len)
         {
@@ -220,7 +220,9 @@ namespace DALNOREX
                         // The call-record layout depends on the received length: under 100 bytes
                         // it is the short form with no cost or account code, under 150 the number
                         // field moves to offset 41, and otherwise the number is 24 characters with
-                        // the cost and account code 4 bytes further right.
+                        // the cost and account code 4 bytes further right. The short form carries no
+                        // account code.
+                        AcountCode = 0;
                         if (Len < 100)
                         {
                             try
@@ -283,11 +285,9 @@ namespace DALNOREX
                             }
                             // The decimal point is replaced with a comma before conversion, which
                             // relies on a culture that uses the comma as its decimal separator.
-                            // Substring here sits outside a try, so a record that is too short
-                            // throws to the outer catch rather than returning false.
-                            strKosten = Buffer.Substring(92, 11).Replace(".", ",");
                             try
                             {
+                                strKosten = Buffer.Substring(92, 11).Replace(".", ",");
                                 Kosten = Convert.ToDouble(strKosten);
                             }
                             catch
@@ -333,9 +333,9 @@ namespace DALNOREX
                                 DALNOREX_Mainform.Meldung("Fehler beim umwandeln Rufnummer", true);
                                 return false;
                             }
-                            strKosten = Buffer.Substring(96, 11).Replace(".", ",");
                             try
                             {
+                                strKosten = Buffer.Substring(96, 11).Replace(".", ",");
                                 Kosten = Convert.ToDouble(strKosten);
                             }
                             catch
@@ -402,15 +402,12 @@ namespace DALNOREX
                         catch { }
                         // When the phone system sends no units, they are derived from the cost
                         // divided by the configured KostenPP, rounded to the nearest integer, for
-                        // example 1.20 / 0.12 = 10. In that case GesKosten is not increased.
+                        // example 1.20 / 0.12 = 10.
                         if (Einheiten == 0)
                         {
                             Einheiten = Convert.ToInt32(Kosten / DALNOREX_Mainform.Conf.KostenPP);
                         }
-                        else
-                        {
-                            GesKosten += KostenPP * Einheiten;
-                        }
+                        GesKosten += KostenPP * Einheiten;
                         if (Einheiten > 0 )
                         {
                             // The stored cost is always recalculated from the row's own KostenPP
@@ -706,6 +703,7 @@ namespace DALNOREX
                 System.Windows.Forms.MessageBox.Show(ex.ToString(), "ERROR",
                     System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error,
                     System.Windows.Forms.MessageBoxDefaultButton.Button1);
+                return false;
             }
             finally
             {
@@ -718,7 +716,7 @@ namespace DALNOREX
         /// This reads the first row of TabAuftraege and builds the fixed-width text for that order
         /// in outString, returning true only when there is something to send. DataID keeps the row
         /// ID, so the row can be deleted after the ACK. When the table is empty or a field fails to
-        /// convert, outString stays empty and false is returned.
+        /// convert, outString stays empty and false is returned; such a row is deleted.
         /// </summary>
         private bool DatenZuSenden()
         {
@@ -774,7 +772,7 @@ namespace DALNOREX
                                 string PC_AlleGebEin = "{0,2:00} {1,3:000} {2,11:yyMMdd HHmm} {3,-4} {4,-35} {2,6:yyMMdd} {2,6:yyMMdd} {5,3:000} 0 0 ";
                                 // Para_2 must hold an integer, because it is formatted into a
                                 // three-digit field; otherwise the convert throws, and the catch
-                                // drops this order for this pass.
+                                // deletes this order.
                                 outString = String.Format(PC_AlleGebEin,61, DALNOREX_Mainform.LaufendeNr, myNow, iNst,myName,Convert.ToInt32(myPara2));
                                 break;
                             case 62:
@@ -838,7 +836,14 @@ namespace DALNOREX
                     }
                     catch
                     {
+                        // A row whose fields do not convert can never be sent; it is deleted so
+                        // that it does not block the orders behind it.
                         outString = "";
+                        reader.Close();
+                        OleDbCommand loeschen = new OleDbCommand("DELETE * FROM TabAuftraege WHERE ID = ?", myConnection);
+                        loeschen.Parameters.AddWithValue("@ID", DataID);
+                        loeschen.ExecuteNonQuery();
+                        DALNOREX_Mainform.Meldung("Fehlerhaften Datensatz gelöscht aus Auftragsdatei", true);
                     }
                 }
 
@@ -1106,7 +1111,7 @@ namespace DALNOREX
                                 }
                                 else
                                 {
-                                    outArray[s] = (byte)outString[s];
+                                    outArray[s] = System.Text.Encoding.GetEncoding(850).GetBytes(outString.Substring(s, 1))[0];
                                 }
                             }
                             else

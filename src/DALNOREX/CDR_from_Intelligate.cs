@@ -90,7 +90,7 @@ namespace DALNOREX
             int Typ = 0;
 
             // The event type is read from field 6 and its data from fields 7 and 8. A shorter line
-            // throws inside the case, and the caller's outer catch silently drops that record.
+            // throws inside the case, and the caller's outer catch reports and drops that record.
             if (Teile.Length > 3)
             {
                 try
@@ -199,7 +199,7 @@ namespace DALNOREX
                 SType = 0;
 
                 // A record starting with "1 " is an event record. Length > 0 does not make
-                // Substring(0, 2) safe for a one-character line, but the outer catch swallows that
+                // Substring(0, 2) safe for a one-character line, but the outer catch reports that
                 // case.
                 if (vonTelAnl.Length > 0 && vonTelAnl.Substring(0, 2) == "1 ")
                 {
@@ -595,12 +595,7 @@ namespace DALNOREX
                                 // Convert.ToInt32.
                                 Einheiten = Convert.ToInt32(kosten / DALNOREX_Mainform.Conf.KostenPP);
                             }
-                            else
-                            {
-                                // The running total is only increased in this branch. Units
-                                // derived from the cost above do not add to GesKosten.
-                                geskeosten = geskeosten + geb * Einheiten;
-                            }
+                            geskeosten = geskeosten + geb * Einheiten;
 
                             if (Einheiten > 0)
                             {
@@ -726,8 +721,9 @@ namespace DALNOREX
                     myConn.Close();
                 }
             }
-            catch
+            catch (Exception e)
             {
+                DALNOREX_Mainform.Meldung("CDR 1" + e.ToString(), true);
             }
         }   // Ende - SchreibeindeDB
 
@@ -770,10 +766,10 @@ namespace DALNOREX
                             {
                                 tclient = server.AcceptTcpClient();//als Server antworten
                                 Verbunden = true;					// Status
-                                // A new connection starts with an empty line, but bzk is not reset
-                                // here, so a partial line from the old client stays at the front
-                                // of the buffer.
+                                // A new connection starts with an empty line and an empty buffer.
                                 vonTel = null;
+                                bzk = 0;
+                                vorher = 0;
                                 nstream = tclient.GetStream();	// Hole den Stream
                             }
                             else

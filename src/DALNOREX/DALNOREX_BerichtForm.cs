@@ -96,6 +96,8 @@ namespace DALNOREX
                         ReportSumRe reportDocument1 = new ReportSumRe();
                         reportDocument1.PrintOptions.PrinterName = DALNOREX_Mainform.Drucker;
                         reportDocument1.Refresh();
+                        // Same header height as the viewer path for SUM_RECH.
+                        reportDocument1.Section1.Height = DALNOREX_Mainform.Conf.KopfHoehe;
                         CrystalReportViewer crystalReportViewer2 = new CrystalReportViewer();
                         crystalReportViewer2.RefreshReport();
                         crystalReportViewer2.ReportSource = reportDocument1;
@@ -111,6 +113,8 @@ namespace DALNOREX
                         reportDocument1.SetParameterValue("Kosten", this.Kosten + " €");
                         // One copy, not collated; start and end page 0 print all pages.
                         reportDocument1.PrintToPrinter(1, false, 0, 0);
+                        reportDocument1.Close();
+                        crystalReportViewer2.Dispose();
                         DALNOREX_Mainform.Meldung("Sum. Rechnung für Nst. " + this.Nst + " gedruckt.", false);
                     }
                     catch
@@ -155,6 +159,8 @@ namespace DALNOREX
                         reportDocument2.SetParameterValue("ChinDate", this.ChinDat);
                         reportDocument2.SetParameterValue("Kosten", this.Kosten + " €");
                         reportDocument2.PrintToPrinter(1, false, 0, 0);
+                        reportDocument2.Close();
+                        crystalReportViewer3.Dispose();
                         DALNOREX_Mainform.Meldung("Det. Rechnung für Nst. " + this.Nst + " gedruckt.", false);
                     }
                     catch

@@ -26,6 +26,7 @@ namespace DALNOREX
         private bool DatenZuSenden()
         {   
             DateTime now = System.DateTime.Now;
+            datenDa = false;
             
             //die Datenbank wir bei jedem "Mausklick" überprüft, ob etwas zum senden vorhanden ist.
             // die älteste Anfrage wird zurückgegeben. Eine doppelte Anweisung ist auch möglich, das kann aber zu
@@ -526,12 +527,11 @@ namespace DALNOREX
 
                         // When the switch sends no unit count, units are derived from the cost,
                         // e.g. 1.20 / KostenPP 0.20 = 6. Convert.ToInt32 rounds halves to even.
-                        // When the count is present, the running total grows by count times the
-                        // per-unit price of the row.
+                        // Either way the running total grows by units times the per-unit price
+                        // of the row.
                         if (gewaehlt == 0)
                             gewaehlt = Convert.ToInt32(EEPvarss / DALNOREX_Mainform.Conf.KostenPP);
-                        else
-                            alt = alt + anz * gewaehlt;
+                        alt = alt + anz * gewaehlt;
                         // Records with zero units update nothing and write no call entry.
                         if (gewaehlt > 0)
                         {

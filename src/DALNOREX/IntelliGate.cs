@@ -50,7 +50,7 @@ namespace DALNOREX
                 Timer   = 0;
                 zurIntelliGate = new System.Collections.ArrayList();
                 vonIntelliGate = new System.Collections.ArrayList();
-                System.Net.IPAddress Address = System.Net.IPAddress.Parse(DALNOREX_Mainform.Conf.IG_ADRESS);
+                System.Net.IPAddress Address = System.Net.Dns.GetHostAddresses(DALNOREX_Mainform.Conf.IG_ADRESS)[0];
                 bef_client = new System.Net.Sockets.TcpClient();
                 Status = STATUS.IDLE;
                 DALNOREX_Mainform.LaufendeNr = 0;
@@ -65,6 +65,7 @@ namespace DALNOREX
         private bool DatenZuSenden()
         {
             DateTime now = DateTime.Now;
+            datenDa = false;
 
             System.Data.OleDb.OleDbConnection SQL_conn = new System.Data.OleDb.OleDbConnection();
             string SQL_Select = "SELECT * FROM TabAuftraege";  
@@ -203,6 +204,13 @@ namespace DALNOREX
 
             try
             {
+                // A login or an order exchange that went wrong leaves the link idle; the connection
+                // is closed so that it is built up again.
+                if(Status == STATUS.IDLE && bef_client.Connected)
+                {
+                    bef_client.Close();
+                    bef_client = new System.Net.Sockets.TcpClient();
+                }
                 if(ZeitSek > 200)
                 {
                     if (!bef_client.Connected)
@@ -237,7 +245,7 @@ namespace DALNOREX
                 if (bytes>0) 
                 {
                     System.IO.Stream s = bef_client.GetStream();
-                    int numbytes = s.Read(I_Buffer,0,bytes);
+                    int numbytes = s.Read(I_Buffer,0,Math.Min(bytes,I_Buffer.Length));
                     Response += System.Text.Encoding.Default.GetString(I_Buffer,0,numbytes);
                 }
 
@@ -256,7 +264,7 @@ namespace DALNOREX
                                     Response = "";
                                     Timer = 0;
                                 }
-                                else if(Response == "")
+                                else
                                 {
                                     if(DALNOREX_Mainform.Conf.GspDatenAnz)
                                         DALNOREX_Mainform.Meldung("V TelNet Header",false);

@@ -23,6 +23,8 @@ namespace DALNOREX
 			int startIndex 
 				= dataSource.IndexOf("Source=", 0) + "Source=".Length;
 			int num;
+			// The settings after the path, from its ';' on, are kept.
+			string rest = ";";
 			try
 			{
 				dataSource 
@@ -30,6 +32,7 @@ namespace DALNOREX
 				// Without a ';' after the path, Substring throws and the default Jet path is used
 				// instead.
 				num = dataSource.IndexOf(";", 0);
+				rest = dataSource.Substring(num);
 				dataSource = dataSource.Substring(0, num);
 				dataSource = dataSource.Replace(";", "");
 				// Keeps everything up to and including "Source=" so the chosen path can be
@@ -45,7 +48,7 @@ namespace DALNOREX
 				dataSource 
 					= Environment.GetFolderPath(
 						Environment.SpecialFolder.CommonProgramFiles) 
-					+ "\\GDEOBI.mdb;";
+					+ "\\GDEOBI.mdb";
 			}
 
 			FileInfo connectionInfo = new FileInfo(dataSource);
@@ -77,7 +80,7 @@ namespace DALNOREX
 			}
 			DALNOREX_Mainform.Conf.GDE_Connectionstring
 				= connectionstring + dataSource 
-				+ "; Persist Security Info = True;";
+				+ "; Persist Security Info = True" + rest.Replace("; Persist Security Info = True", "");
 			OleDbConnection oleDbConnection 
 				= new OleDbConnection();
 			result = "SELECT * FROM Tab_Version";

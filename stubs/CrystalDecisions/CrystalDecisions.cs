@@ -104,6 +104,12 @@ namespace CrystalDecisions.CrystalReports.Engine
             Drucke(PrintOptions.PrinterName, Text(null));
         }
 
+        public void Close()
+        {
+            werte.Clear();
+            daten = null;
+        }
+
         internal static void Drucke(string drucker, string text)
         {
             if (string.IsNullOrEmpty(drucker))

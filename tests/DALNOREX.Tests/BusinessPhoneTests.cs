@@ -78,24 +78,34 @@ namespace DALNOREX.Tests
             });
         }
 
+        /// <summary>
+        /// A call record of the long form (cost at 91), without units and with the given text.
+        /// </summary>
+        private static string LangerSatz(int laenge)
+        {
+            return "00 002 261214 1031 101  00045 0000      06649876543".PadRight(91) + "       1.10".PadRight(laenge - 91).Substring(0, laenge - 91);
+        }
+
         [Fact]
         public void GespraechWirdGebuchtUndNeueNebenstelleAngelegt()
         {
             using (Datenbank db = new Datenbank())
             {
-                Assert.Equal("ACK", Saetze(Rahmen("00 001 261214 1030 101  00130 0005 06641234567         ")));
+                Assert.Equal("ACK ACK", Saetze(Rahmen("00 001 261214 1030 101  00130 0005 06641234567         "), Rahmen(LangerSatz(110))));
 
-                var gespraech = db.Lese("SELECT * FROM TabelleGsp").Single();
+                var gespraeche = db.Lese("SELECT * FROM TabelleGsp ORDER BY ID");
+                var gespraech = gespraeche[0];
                 Assert.Equal(101L, gespraech["Nst"]);
                 Assert.Equal(new DateTime(2026, 12, 14, 10, 30, 0), Convert.ToDateTime(gespraech["Wann"]));
                 Assert.Equal("0:01:30 ", gespraech["Dauer"]);
                 Assert.Equal("06641234567", gespraech["Rufnummer"].ToString().Trim());
                 Assert.Equal("1,10", gespraech["Kosten"]);
+                Assert.Equal("3,96", gespraeche[1]["Kosten"]);
                 var nst = db.Lese("SELECT * FROM TabelleNst").Single();
                 Assert.Equal("Zimmer", nst["Name"]);
                 Assert.Equal(0.22, nst["KostenPP"]);
-                Assert.Equal(1.1, (double)nst["GesKosten"], 6);
-                Assert.Equal(5L, nst["Einheiten"]);
+                Assert.Equal(5.06, (double)nst["GesKosten"], 6);
+                Assert.Equal(23L, nst["Einheiten"]);
                 Assert.Equal(true, nst["Gast"]);
                 Assert.True(DALNOREX_Mainform.TelOK);
                 Assert.Contains("bei ausgecheckter Nst. 101 sind Kosten angefallen.", db.Log);
@@ -126,10 +136,11 @@ namespace DALNOREX.Tests
             using (Datenbank db = new Datenbank())
             {
                 string satz = "00 001 261214 1030 101  00130 0005 06641234567         ";
-                Assert.Equal("NACK NACK", Saetze(Rahmen(satz, 0x55), Rahmen("XX" + satz.Substring(2))));
+                Assert.Equal("NACK NACK NACK", Saetze(Rahmen(satz, 0x55), Rahmen("XX" + satz.Substring(2)), Rahmen(LangerSatz(98))));
 
                 Assert.Empty(db.Lese("SELECT * FROM TabelleGsp"));
                 Assert.Contains("Fehler beim umwandeln Satztyp.", db.Log);
+                Assert.Contains("Fehler beim umwandeln Kosten", db.Log);
             }
         }
 
@@ -138,6 +149,7 @@ namespace DALNOREX.Tests
         {
             using (Datenbank db = new Datenbank())
             {
+                db.Ausfuehren("INSERT INTO TabAuftraege (Typ, Nst, GastName, W_Zeit) VALUES (63, 101, '', '')");
                 new Telefon().TelCheckIn(101, "Müller", true, true, true, 6);
                 byte[] auftrag = Verbindung(stream =>
                 {
@@ -170,6 +182,7 @@ namespace DALNOREX.Tests
                 Assert.Equal("101  M\u0081ller", text.Substring(19, 11));
                 Assert.EndsWith(" 006 0 0 ", text);
                 Assert.True(Datenbank.Warte(() => db.Lese("SELECT * FROM TabAuftraege").Count == 0));
+                Assert.Contains("Fehlerhaften Datensatz gelöscht aus Auftragsdatei", db.Log);
             }
         }
     }

@@ -40,8 +40,13 @@ namespace DALNOREX.Tests
                 Assert.Equal(3L, db.Lese("SELECT Version FROM Tab_Version").Single()["Version"]);
 
                 db.Ausfuehren("UPDATE Tab_Version SET Version = 7");
+                DALNOREX_Mainform.Conf.GDE_Connectionstring += "Jet OLEDB:Database Password=geheim;";
                 Assert.Equal("DB Version 7", new TesteUpdate().Version());
                 Assert.Single(db.Lese("SELECT * FROM Tab_Version"));
+                string verbindung = DALNOREX_Mainform.Conf.GDE_Connectionstring;
+                Assert.EndsWith("; Persist Security Info = True;Jet OLEDB:Database Password=geheim;", verbindung);
+                new TesteUpdate().Version();
+                Assert.Equal(verbindung, DALNOREX_Mainform.Conf.GDE_Connectionstring);
             }
         }
 
