@@ -79,11 +79,12 @@ namespace DALNOREX.Tests
         }
 
         /// <summary>
-        /// A call record of the long form (cost at 91), without units and with the given text.
+        /// A call record of the long form (cost 1.10 at 91) without units, cut or padded to the
+        /// given length.
         /// </summary>
         private static string LangerSatz(int laenge)
         {
-            return "00 002 261214 1031 101  00045 0000      06649876543".PadRight(91) + "       1.10".PadRight(laenge - 91).Substring(0, laenge - 91);
+            return ("00 002 261214 1031 101  00045 0000      06649876543".PadRight(91) + "       1.10").PadRight(laenge).Substring(0, laenge);
         }
 
         [Fact]
