@@ -98,7 +98,7 @@ namespace CilVonNach
             // example, "PS|RN101|TA250|" becomes "PS|RN101|TA250", which splits into "PS", "RN101"
             // and "TA250". An empty string makes Substring throw here.
             string s = indata.Substring(0, indata.Length - 1);
-            string[] zeilen = s.Split('|'); ;
+            string[] zeilen = s.Split('|');
 
             DateTime now = DateTime.Now;
             string sDatum = "";
@@ -180,7 +180,6 @@ namespace CilVonNach
                                         break;
 
                                     case "ML":
-                                        string m = getParameter(zeilen, "ML");
                                         break;
 
                                     case "RS":
@@ -190,13 +189,10 @@ namespace CilVonNach
                                         break;
 
                                     case "VM":
-                                        string o = getParameter(zeilen, "VM");
                                         break;
                                     case "CT":
-                                        string p = getParameter(zeilen, "CT");
                                         break;
                                     case "PP":
-                                        string q = getParameter(zeilen, "PP");
                                         break;
                                     default:
                                         break;
@@ -311,23 +307,9 @@ namespace CilVonNach
                                         }
                                         break;
                                     case "MA":      // MSN aus DCP2000, sonst nicht vorhanden
-                                        try
-                                        {
-                                            string h = getParameter(zeilen, "MA");
-                                        }
-                                        catch
-                                        {
-                                        }
                                         break;
 
                                     case "M#":      // MSN aus DCP2000, sonst nicht vorhanden
-                                        try
-                                        {
-                                            string g = getParameter(zeilen, "M#");
-                                        }
-                                        catch
-                                        {
-                                        }
                                         break;
 
                                     case "MP":      // es sol die Zahl der Pulse genommen werden.
@@ -342,13 +324,6 @@ namespace CilVonNach
                                         break;
 
                                     case "PT":
-                                        try
-                                        {
-                                            string n = getParameter(zeilen, "PT");
-                                        }
-                                        catch
-                                        {
-                                        }
                                         break;
 
                                     case "P#":
@@ -394,9 +369,9 @@ namespace CilVonNach
                             // A pulse count taken from the record wins over the amount when costs
                             // are to be calculated. In that case the amount is recomputed as
                             // pulses times the price per pulse.
-                            if (iMP > 0 && AuchKosten != false)       // es wird über PulseCost gerechnet
+                            if (iMP > 0 && AuchKosten)       // es wird über PulseCost gerechnet
                             {
-                                TA = (double)(iMP) * KostenPerPulse;
+                                TA = iMP * KostenPerPulse;
                             }
                             else
 
@@ -493,7 +468,7 @@ namespace CilVonNach
                 if (PrPara("PA", "TI"))
                     sendstring = sendstring + "|TI" + DateTime.Now.ToString("HHmmss");
                 if (PrPara("PA", "RN"))
-                    sendstring = sendstring + "|RN" + inRoomNummer.ToString();
+                    sendstring = sendstring + "|RN" + inRoomNummer;
                 if (PrPara("PA", "AS"))
                     sendstring = sendstring + "|ASOK";
                 if (PrPara("PA", "P#"))
@@ -520,13 +495,13 @@ namespace CilVonNach
         public string vonCilNachFias(string vomHotel)
         {
             string s1, NameGast, inDatum, outDatum, s;
-            int Nummer, xPCk, iDU;
+            int Nummer, Sprache, iDU;
             string s2;
-            string sHeader;
+            string sWeckzeit;
             if (vomHotel.Length > 0)
             {
                 s = vomHotel;
-                inDatum = ""; outDatum = ""; xPCk = 0; iDU = 0;
+                inDatum = ""; outDatum = ""; Sprache = 0; iDU = 0;
                 try
                 {
                     // The room number sits at columns 19–22 of the hotel record. ToInt16 throws
@@ -545,14 +520,13 @@ namespace CilVonNach
                             outDatum = s.Substring(67, 6);
                             try
                             {
-                                // The three digits at 74–76 are used as the language number passed
-                                // on as Sprache. A non-numeric field becomes 0, which maps to
-                                // "EA".
-                                xPCk = System.Convert.ToInt32(s.Substring(74, 3));
+                                // The three digits at 74–76 are the language number. A
+                                // non-numeric field becomes 0, which maps to "EA".
+                                Sprache = System.Convert.ToInt32(s.Substring(74, 3));
                             }
                             catch
                             {
-                                xPCk = 0;
+                                Sprache = 0;
                             }
                             break;
 
@@ -563,11 +537,11 @@ namespace CilVonNach
                             outDatum = s.Substring(67, 6);
                             try
                             {
-                                xPCk = System.Convert.ToInt32(s.Substring(74, 3));
+                                Sprache = System.Convert.ToInt32(s.Substring(74, 3));
                             }
                             catch
                             {
-                                xPCk = 0;
+                                Sprache = 0;
                             }
 
                             try
@@ -591,10 +565,10 @@ namespace CilVonNach
                                 NameGast = "Zimmer";
                             }
                             // The name goes into a 35-character field. The language number is
-                            // reduced to 3 digits and the one-digit field to 1 digit by max, which
+                            // reduced to 3 digits and the one-digit field to 1 digit by Rest, which
                             // is a remainder. For example, 1234 % 1000 gives 234.
                             s1 = NameGast.PadRight(35, ' ') + " " + inDatum + " " + outDatum + " {0,3:000} {1,1:0} ";
-                            s2 = string.Format(s1, max(1000, xPCk), max(10, iDU));
+                            s2 = string.Format(s1, Rest(1000, Sprache), Rest(10, iDU));
                             s1 = Head(10, Nummer).PadRight(24) + s2;
                             // A date like "240315" becomes "24.03.15" before ToDateTime. How that
                             // parses depends on the current culture. A failure goes to the outer
@@ -604,7 +578,7 @@ namespace CilVonNach
 
                             // CheckIn sends its own record to the adapter. Its returned line is
                             // discarded, and the locally built line is returned instead.
-                            CheckIn(Nummer, 0, false, System.Convert.ToDateTime(inDatum), System.Convert.ToDateTime(outDatum), NameGast, xPCk, 0);
+                            CheckIn(Nummer, 0, false, System.Convert.ToDateTime(inDatum), System.Convert.ToDateTime(outDatum), NameGast, Sprache, 0);
                             return s1;
 
                         case "62":                   // DRKZ:Guestdata change
@@ -614,11 +588,11 @@ namespace CilVonNach
                             outDatum = s.Substring(67, 6);
                             try
                             {
-                                xPCk = System.Convert.ToInt32(s.Substring(74, 3));
+                                Sprache = System.Convert.ToInt32(s.Substring(74, 3));
                             }
                             catch
                             {
-                                xPCk = 0;
+                                Sprache = 0;
                             }
 
                             try
@@ -646,7 +620,7 @@ namespace CilVonNach
                             inDatum = inDatum.Insert(4, "."); inDatum = inDatum.Insert(2, ".");
                             outDatum = outDatum.Insert(4, "."); outDatum = outDatum.Insert(2, ".");
 
-                            DataChange(Nummer, 0, false, System.Convert.ToDateTime(inDatum), System.Convert.ToDateTime(outDatum), NameGast, xPCk, 0);
+                            DataChange(Nummer, 0, false, System.Convert.ToDateTime(inDatum), System.Convert.ToDateTime(outDatum), NameGast, Sprache, 0);
                             return s1;
 
                         case "63":
@@ -660,12 +634,12 @@ namespace CilVonNach
                             return s2;
 
                         case "65":
-                            sHeader = s.Substring(87, 4);
+                            sWeckzeit = s.Substring(87, 4);
                             // The wake-up time is taken from columns 87–90 as HHmm. It is padded
                             // to column 87 of the output and turned into "HH:mm" for ToDateTime.
-                            s2 = Head(40, Nummer).PadRight(87, ' ') + sHeader + " 1 ";
-                            sHeader = sHeader.Insert(2, ":");
-                            SetWeckruf(Nummer, System.Convert.ToDateTime(sHeader));
+                            s2 = Head(40, Nummer).PadRight(87, ' ') + sWeckzeit + " 1 ";
+                            sWeckzeit = sWeckzeit.Insert(2, ":");
+                            SetWeckruf(Nummer, System.Convert.ToDateTime(sWeckzeit));
                             return s2;
 
                         case "66":
@@ -714,7 +688,7 @@ namespace CilVonNach
                     }
                     s1 = NameGast.PadRight(35, ' ') + " " + inDatum + " " + outDatum + " {0,3:000} {1,1:0} ";
                     // Here, as for check-in, the language number is reduced to 3 digits with % 1000.
-                    s2 = string.Format(s1, max(1000, xPCk), max(10, iDU));
+                    s2 = string.Format(s1, Rest(1000, Sprache), Rest(10, iDU));
                     s1 = Head(20, Nummer).PadRight(24) + s2;
                     inDatum = inDatum.Insert(4, "."); inDatum = inDatum.Insert(2, ".");
                     outDatum = outDatum.Insert(4, "."); outDatum = outDatum.Insert(2, ".");
@@ -743,14 +717,12 @@ namespace CilVonNach
         /// <returns></returns>
         public string Head(int Auftrag, int Nst)
         {
-            DateTime dt;
-            dt = new DateTime();
-            dt = DateTime.Now;
+            DateTime dt = DateTime.Now;
             string s1, s2;
             // The running number is printed before it is incremented. Both it and the extension
-            // pass through max, so an extension of 12345 prints as 2345.
+            // pass through Rest, so an extension of 12345 prints as 2345.
             s1 = "{0,2:00} {1,3:000} {2,11:yyMMdd HHmm} {3,-4} ";
-            s2 = string.Format(s1, Auftrag, max(1000, LfNr), dt, max(10000, Nst));
+            s2 = string.Format(s1, Auftrag, Rest(1000, LfNr), dt, Rest(10000, Nst));
             LfNr++;
             LfNr %= 999;
             return s2;
@@ -761,10 +733,10 @@ namespace CilVonNach
         /// <param name="maxwert">Divisor</param>
         /// <param name="wert">Dividend</param>
         /// <returns></returns>
-        private int max(int maxwert, int wert)
+        private int Rest(int maxwert, int wert)
         {
-            // This returns the remainder, not a maximum. It keeps a value within a fixed digit
-            // count, for example 1234 with maxwert 1000 gives 234.
+            // This keeps a value within a fixed digit count, for example 1234 with maxwert 1000
+            // gives 234.
             return wert % maxwert;
         }
         /// <summary>
@@ -801,7 +773,7 @@ namespace CilVonNach
                     else if (i == 381 || i == 196) //A
                         b[m] = 0x41;
                     else
-                        b[m] = Convert.ToByte(63);
+                        b[m] = 0x3F;
                 }
                 else
                     b[m] = (byte)i;
