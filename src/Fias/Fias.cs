@@ -342,25 +342,25 @@ namespace Fias
                                     instring = socket.ReceiveString();
                                     if (instring != null)
                                     {
-                                        int bg = 0;
-                                        while (bg < instring.Length)
+                                        int pos = 0;
+                                        while (pos < instring.Length)
                                         {
                                             try
                                             {
-                                                int jj;
-                                                int ee;
-                                                jj = instring.IndexOf("\x2", bg);
-                                                ee = instring.IndexOf("\x3", bg);
-                                                if (ee < bg)
+                                                int anfang;
+                                                int ende;
+                                                anfang = instring.IndexOf((char)STX, pos);
+                                                ende = instring.IndexOf((char)ETX, pos);
+                                                if (ende < pos)
                                                 {
                                                     break;
                                                 }
                                                 rede = "";
-                                                if (jj > -1 && ee > jj)
+                                                if (anfang > -1 && ende > anfang)
                                                 {
-                                                    rede = instring.Substring(jj + 1, ee - (jj + 1));
+                                                    rede = instring.Substring(anfang + 1, ende - (anfang + 1));
                                                 };
-                                                bg = ee + 1;
+                                                pos = ende + 1;
                                                 if (rede != "")
                                                 {
                                                     if (ComandReceived != null)
@@ -386,21 +386,21 @@ namespace Fias
                                         socket.MaxSendIdleMs = 2000;
                                         if (LinkSendeliste.Count > 0)
                                         {
-                                            string intosend = LinkSendeliste[0].ToString();
-                                            byte[] bufs = System.Text.Encoding.UTF8.GetBytes((char)0x02 + intosend + (char)0x03);
+                                            string intosend = LinkSendeliste[0];
+                                            byte[] bufs = System.Text.Encoding.UTF8.GetBytes((char)STX + intosend + (char)ETX);
                                             if (socket.SendBytes(bufs) == true)
                                             {
-                                                Meldung(this, MeldungsTye.LINK, " > " + OhnePasswort(LinkSendeliste[0].ToString()));
+                                                Meldung(this, MeldungsTye.LINK, " > " + OhnePasswort(LinkSendeliste[0]));
                                                 LinkSendeliste.RemoveAt(0);
                                             };
                                         }
                                         else
                                         {
-                                            string intosend = Sendeliste[0].ToString();
-                                            byte[] bufs = System.Text.Encoding.UTF8.GetBytes((char)0x02 + intosend + (char)0x03);
+                                            string intosend = Sendeliste[0];
+                                            byte[] bufs = System.Text.Encoding.UTF8.GetBytes((char)STX + intosend + (char)ETX);
                                             if (socket.SendBytes(bufs) == true)
                                             {
-                                                Meldung(this, MeldungsTye.AUFTRAG, Sendeliste[0].ToString());
+                                                Meldung(this, MeldungsTye.AUFTRAG, Sendeliste[0]);
                                                 lock (Sendeliste)
                                                 {
                                                     Sendeliste.RemoveAt(0);
@@ -431,9 +431,8 @@ namespace Fias
                                 };
                             };
                         }
-                        catch (System.Exception v)
+                        catch
                         {
-                            v.ToString();
                         }
                         finally
                         {
@@ -737,10 +736,10 @@ namespace Fias
 
         private void Verarbeiten(string indata)
         {
-            string kk;
+            string satz;
 
-            kk = indata.Substring(0, indata.Length - 1);
-            string[] instring = kk.Split('|');
+            satz = indata.Substring(0, indata.Length - 1);
+            string[] instring = satz.Split('|');
             DateTime rightNow = DateTime.Now;
 
             switch (instring[0])
@@ -763,7 +762,7 @@ namespace Fias
                         Meldung(this, MeldungsTye.LINK, " < " + indata);
                         if (Pharse(instring, "RI") != "")
                         {
-                            Befehlsliste.Add(kk.Substring(5));
+                            Befehlsliste.Add(satz.Substring(5));
                         }
                         break;
                     }
