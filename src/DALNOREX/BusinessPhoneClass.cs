@@ -44,7 +44,7 @@ namespace DALNOREX
 
         private string outString = "";
         private string alterSatz;
-        private int AcountCode;
+        private int AccountCode;
         private bool DatenZuHolen;
         public BusinessPhoneClass(string inComNummer)
         {
@@ -177,9 +177,10 @@ namespace DALNOREX
                 bool isInTable = false;
                 // The whole extension table is loaded and searched in memory. When the extension
                 // is found, the loop breaks with i at its row; otherwise i ends at Count, which is
-                // exactly the index of the row appended below. Row i is therefore always the
-                // extension's row at line 199.
-                int i = myAdapter.Fill(myDS.TabelleNst);
+                // exactly the index of the row appended below. Row i is therefore the extension's
+                // row in both cases.
+                myAdapter.Fill(myDS.TabelleNst);
+                int i;
                 for (i = 0; i < myDS.TabelleNst.Count; i++)
                 {
                     if (myDS.TabelleNst[i].Nst == Nst)
@@ -193,9 +194,8 @@ namespace DALNOREX
                 // record has a row to update; the new row is written by the Update at the end.
                 if (!isInTable)
                 {
-                    DateTime now = new DateTime();
-                    now = DateTime.Now;
-                
+                    DateTime now = DateTime.Now;
+
                     myTableRow = myDS.TabelleNst.NewRow();
                     myTableRow["Nst"] = Nst.ToString();
                     myTableRow["Name"] = DALNOREX_Mainform.Conf.DefName;
@@ -222,7 +222,7 @@ namespace DALNOREX
                         // field moves to offset 41, and otherwise the number is 24 characters with
                         // the cost and account code 4 bytes further right. The short form carries no
                         // account code.
-                        AcountCode = 0;
+                        AccountCode = 0;
                         if (Len < 100)
                         {
                             try
@@ -297,11 +297,11 @@ namespace DALNOREX
                             }
                             try
                             {
-                                AcountCode = Convert.ToInt32(Buffer.Substring(64, 4));
+                                AccountCode = Convert.ToInt32(Buffer.Substring(64, 4));
                             }
                             catch
                             {
-                                AcountCode = 0;
+                                AccountCode = 0;
                             }
                         }
                         else
@@ -345,11 +345,11 @@ namespace DALNOREX
                             }
                             try
                             {
-                                AcountCode = Convert.ToInt32(Buffer.Substring(68, 4));
+                                AccountCode = Convert.ToInt32(Buffer.Substring(68, 4));
                             }
                             catch
                             {
-                                AcountCode = 0;
+                                AccountCode = 0;
                             }
                         }
                         // A call made with an account code is booked to the extension of that
@@ -357,12 +357,12 @@ namespace DALNOREX
                         // extension is not a guest line; with 2 or more, it always applies. The
                         // caller's number is kept as a prefix in brackets, for example "(123)"
                         // followed by the dialled number.
-                        if (AcountCode > 0 && DALNOREX_Mainform.Conf.Ktrasf > 0)
+                        if (AccountCode > 0 && DALNOREX_Mainform.Conf.Ktrasf > 0)
                         {
                             isInTable = false;
                             for (i = 0; i < myDS.TabelleNst.Count; i++)
                             {
-                                if (myDS.TabelleNst[i].Nst == AcountCode)
+                                if (myDS.TabelleNst[i].Nst == AccountCode)
                                 {
                                     isInTable = true;
                                     break;
@@ -374,12 +374,12 @@ namespace DALNOREX
                                 {
                                     myTableRow = myDS.TabelleNst.Rows[i];
                                     Rufnummer = "(" + Nst.ToString() + ")" + Rufnummer;
-                                    Nst = AcountCode;
+                                    Nst = AccountCode;
                                 }
                             }
                             else
                             {
-                                DALNOREX_Mainform.Meldung("Nst." + Nst.ToString() + " Fehler! Account Code = " + AcountCode.ToString(), true);
+                                DALNOREX_Mainform.Meldung("Nst." + Nst.ToString() + " Fehler! Account Code = " + AccountCode.ToString(), true);
                             }
                         }
                         double KostenPP = 0;
@@ -559,19 +559,19 @@ namespace DALNOREX
                         }
                         // Unlike type 40, an out-of-range time here throws to the outer catch, and
                         // the row is then not saved.
-                        DateTime JETZT = new DateTime(1,1,1,myStunde, myMinute,0);
-                        myTableRow["Weckzeit"] = JETZT.ToString();
+                        DateTime Weckzeit = new DateTime(1,1,1,myStunde, myMinute,0);
+                        myTableRow["Weckzeit"] = Weckzeit.ToString();
                         if (Status == 0)
                         {
-                            myTableRow["WR_Meldung"] = "Weckruf beantwortet durch Gast um " + JETZT.ToString("HH:mm");
+                            myTableRow["WR_Meldung"] = "Weckruf beantwortet durch Gast um " + Weckzeit.ToString("HH:mm");
                         }
                         else if (Status == 1)
                         {
-                            myTableRow["WR_Meldung"] = "Weckruf beantwortet durch Reception um " + JETZT.ToString("HH:mm");
+                            myTableRow["WR_Meldung"] = "Weckruf beantwortet durch Reception um " + Weckzeit.ToString("HH:mm");
                         }
                         else
                         {
-                            myTableRow["WR_Meldung"] = "Weckruf Störung (Status = "+Status.ToString()+") " + JETZT.ToString("HH:mm");
+                            myTableRow["WR_Meldung"] = "Weckruf Störung (Status = "+Status.ToString()+") " + Weckzeit.ToString("HH:mm");
                         }
                         myTableRow["W_Aktuell"] = false.ToString();
                         if (DALNOREX_Mainform.Conf.WeckRufDatenAnz)
@@ -728,14 +728,10 @@ namespace DALNOREX
 
             try
             {
-                System.Diagnostics.Stopwatch SW = new System.Diagnostics.Stopwatch();
-                SW.Start();
                 myConnection.ConnectionString = DALNOREX_Mainform.Conf.GDE_Connectionstring;
                 myConnection.Open();      
                 OleDbDataReader reader = myCommand.ExecuteReader();
                 outString = "";
-                SW.Stop();
-                int Ztime = SW.Elapsed.Milliseconds;
                 if (reader.Read())
                 {
                     try
@@ -749,8 +745,7 @@ namespace DALNOREX
                         string myPara2 = reader["Para_2"].ToString();
                         string myPara3 = reader["Para_3"].ToString();
                         string myPara4 = reader["Para_4"].ToString();
-                        DateTime myNow = new DateTime();
-                        myNow = DateTime.Now;
+                        DateTime myNow = DateTime.Now;
                         // The sequence number wraps at 1000 to fit the three-digit field
                         // {1,3:000}. It is incremented on every read that finds an order,
                         // including resends of the same order.
@@ -1083,31 +1078,31 @@ namespace DALNOREX
 
                         for (int s = 0; s < outString.Length; s++)
                         {
-                            if (outString[s] > (char)127)
+                            if (outString[s] > 127)
                             {
-                                if (outString[s] == (char)246) // ö
+                                if (outString[s] == 'ö')
                                 {
-                                    outArray[s] = (byte)(char)148;
+                                    outArray[s] = 148;
                                 }
-                                else if (outString[s] == (char)214) // Ö
+                                else if (outString[s] == 'Ö')
                                 {
-                                    outArray[s] = (byte)(char)153;
+                                    outArray[s] = 153;
                                 }
-                                else if (outString[s] == (char)252) // ü
+                                else if (outString[s] == 'ü')
                                 {
-                                    outArray[s] = (byte)(char)129;
+                                    outArray[s] = 129;
                                 }
-                                else if (outString[s] == (char)220) // Ü
+                                else if (outString[s] == 'Ü')
                                 {
-                                    outArray[s] = (byte)(char)154;
+                                    outArray[s] = 154;
                                 }
-                                else if (outString[s] == (char)228) // ä
+                                else if (outString[s] == 'ä')
                                 {
-                                    outArray[s] = (byte)(char)132;
+                                    outArray[s] = 132;
                                 }
-                                else if (outString[s] == (char)196) // Ä
+                                else if (outString[s] == 'Ä')
                                 {
-                                    outArray[s] = (byte)(char)142;
+                                    outArray[s] = 142;
                                 }
                                 else
                                 {
