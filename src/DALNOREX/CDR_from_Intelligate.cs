@@ -35,9 +35,9 @@ namespace DALNOREX
         private static string Rufnummer;
         private static bool Gast = false;
         private static string was = "";
-        private static int D_S;
-        private static int D_M;
-        private static int D_s;
+        private static int D_Stunde;
+        private static int D_Minute;
+        private static int D_Sekunde;
 
         /// <summary>
         /// Initialisiert einen TCP-Server der auf die CDRs von einer Intelligate Anlage lauscht
@@ -309,37 +309,37 @@ namespace DALNOREX
 
                     try
                     {
-                        D_S = Convert.ToInt32(vonTelAnl.Substring(41, 2));
+                        D_Stunde = Convert.ToInt32(vonTelAnl.Substring(41, 2));
                     }
                     catch
                     {
-                        D_S = 0;
+                        D_Stunde = 0;
                         Fehler = true;
                         DALNOREX_Mainform.Meldung("CDR Fehler beim umwandeln der Dauer (Stunde -> (int))", true);
                     }
                     try
                     {
-                        D_M = Convert.ToInt32(vonTelAnl.Substring(44, 2));
+                        D_Minute = Convert.ToInt32(vonTelAnl.Substring(44, 2));
                     }
                     catch
                     {
-                        D_M = 0;
+                        D_Minute = 0;
                         Fehler = true;
                         DALNOREX_Mainform.Meldung("CDR Fehler beim umwandeln der Dauer (Minute -> (int))", true);
                     }
                     try
                     {
-                        D_s = Convert.ToInt32(vonTelAnl.Substring(47, 2));
+                        D_Sekunde = Convert.ToInt32(vonTelAnl.Substring(47, 2));
                     }
                     catch
                     {
-                        D_s = 0;
+                        D_Sekunde = 0;
                         Fehler = true;
                         DALNOREX_Mainform.Meldung("CDR Fehler beim umwandeln der Dauer (Sekunde -> (int))", true);
                     }
 
                     // Example: 0, 5 and 7 give "0:05:07". The hour takes at least one digit.
-                    dauer = D_S.ToString("d1") + ":" + D_M.ToString("d2") + ":" + D_s.ToString("d2");
+                    dauer = D_Stunde.ToString("d1") + ":" + D_Minute.ToString("d2") + ":" + D_Sekunde.ToString("d2");
                 }
                 else if (vonTelAnl.Length > 0 && vonTelAnl.ToUpper().IndexOf("BENUTZERALARM") > 0)
                 {
@@ -504,9 +504,8 @@ namespace DALNOREX
                     myConn.ConnectionString = DALNOREX_Mainform.Conf.GDE_Connectionstring;
                     myConn.Open();
                     bool Gef = false;
-                    // The return value is overwritten at once by the loop below; only the filled
-                    // table is used.
-                    int g = myAdapter.Fill(myDataSet.TabelleNst);
+                    myAdapter.Fill(myDataSet.TabelleNst);
+                    int g;
                     for (g = 0; g < myDataSet.TabelleNst.Count; g++)
                     {
                         if (myDataSet.TabelleNst[g].Nst == Nst)
@@ -521,35 +520,34 @@ namespace DALNOREX
                         // A new extension starts with identical check-in, check-out and last
                         // check-out times, not checked in, a total of 0, and the configured
                         // default values.
-                        DateTime jetzt = new DateTime();
-                        jetzt = DateTime.Now;
-                        DataRow zeil = myDataSet.TabelleNst.NewRow();
-                        zeil["Nst"] = Nst.ToString();
-                        zeil["Name"] = DALNOREX_Mainform.Conf.DefName;
-                        zeil["Kostenstelle"] = DALNOREX_Mainform.Conf.DefKst.ToString();
-                        zeil["Gast"] = DALNOREX_Mainform.Conf.DefGast.ToString();
-                        zeil["KostenPP"] = DALNOREX_Mainform.Conf.DefGebPP.ToString();
-                        zeil["RufUntrdr"] = DALNOREX_Mainform.Conf.DefRu.ToString();
-                        zeil["GesKosten"] = 0;
-                        zeil["CheckIn"] = jetzt.ToString();
-                        zeil["CheckOut"] = jetzt.ToString();
-                        zeil["LastCheckOut"] = jetzt.ToString();
-                        zeil["Eingecheckt"] = false.ToString();
-                        myDataSet.TabelleNst.Rows.Add(zeil);
+                        DateTime jetzt = DateTime.Now;
+                        DataRow zeile = myDataSet.TabelleNst.NewRow();
+                        zeile["Nst"] = Nst.ToString();
+                        zeile["Name"] = DALNOREX_Mainform.Conf.DefName;
+                        zeile["Kostenstelle"] = DALNOREX_Mainform.Conf.DefKst.ToString();
+                        zeile["Gast"] = DALNOREX_Mainform.Conf.DefGast.ToString();
+                        zeile["KostenPP"] = DALNOREX_Mainform.Conf.DefGebPP.ToString();
+                        zeile["RufUntrdr"] = DALNOREX_Mainform.Conf.DefRu.ToString();
+                        zeile["GesKosten"] = 0;
+                        zeile["CheckIn"] = jetzt.ToString();
+                        zeile["CheckOut"] = jetzt.ToString();
+                        zeile["LastCheckOut"] = jetzt.ToString();
+                        zeile["Eingecheckt"] = false.ToString();
+                        myDataSet.TabelleNst.Rows.Add(zeile);
                         DALNOREX_Mainform.Meldung("Nst. " + Nst.ToString() + " hinzugefügt.", true);
                     }
                     // das Aktuelle Zimmer
                     DataRow rw = myDataSet.TabelleNst.Rows[g];
-                    bool OK = false;
+                    bool istGast = false;
                     try
                     {
-                        OK = Convert.ToBoolean(rw["Gast"].ToString());
+                        istGast = Convert.ToBoolean(rw["Gast"].ToString());
                     }
                     catch
                     {
-                        OK = false;
+                        istGast = false;
                     }
-                    if (OK && DALNOREX_Mainform.Conf.FIAS)
+                    if (istGast && DALNOREX_Mainform.Conf.FIAS)
                     {
                         // When FIAS is enabled and the row is marked as a guest room, SType
                         // becomes 999, which no case in the switch matches, so nothing is booked
@@ -560,28 +558,28 @@ namespace DALNOREX
                     switch (SType)
                     {
                         case 0:
-                            double geb = 0;
+                            double kostenPP = 0;
                             try
                             {
-                                geb = Convert.ToDouble(rw["KostenPP"].ToString());
+                                kostenPP = Convert.ToDouble(rw["KostenPP"].ToString());
                             }
                             catch
                             {
                             }
-                            double geskeosten = 0;
+                            double gesKosten = 0;
                             try
                             {
-                                geskeosten = Convert.ToDouble(rw["GesKosten"].ToString());
+                                gesKosten = Convert.ToDouble(rw["GesKosten"].ToString());
                             }
                             catch
                             {
                             }
 
-                            int Euu = 0;
+                            int gesEinheiten = 0;
 
                             try
                             {
-                                Euu = Convert.ToInt32(rw["Einheiten"].ToString());
+                                gesEinheiten = Convert.ToInt32(rw["Einheiten"].ToString());
                             }
                             catch
                             {
@@ -595,16 +593,16 @@ namespace DALNOREX
                                 // Convert.ToInt32.
                                 Einheiten = Convert.ToInt32(kosten / DALNOREX_Mainform.Conf.KostenPP);
                             }
-                            geskeosten = geskeosten + geb * Einheiten;
+                            gesKosten = gesKosten + kostenPP * Einheiten;
 
                             if (Einheiten > 0)
                             {
                                 // The booked cost is always recomputed with the room's own price
                                 // per unit, so any cost sent by the device is replaced. Example: 6
                                 // units at 0.25 gives 1.50.
-                                kosten = geb * Einheiten;
-                                rw["GesKosten"] = geskeosten;
-                                rw["Einheiten"] = (Euu + Einheiten).ToString();
+                                kosten = kostenPP * Einheiten;
+                                rw["GesKosten"] = gesKosten;
+                                rw["Einheiten"] = (gesEinheiten + Einheiten).ToString();
                                 // The record carries a two-digit year, so 24 gives 2024.
                                 DateTime Wann = new DateTime(2000 + jahr, monat, Tag, Stunde, Minute,0);
                                 // The phone number goes in through the OleDb "?" placeholder, so
@@ -645,8 +643,8 @@ namespace DALNOREX
                             break;
 
                         case 41:
-                            int w1 = 0;
-                            int w2 = 0;
+                            int wStunde = 0;
+                            int wMinute = 0;
                             int wstat = 2;
 
                             try
@@ -654,14 +652,14 @@ namespace DALNOREX
                                 // was holds a time of the form "HH:MM", so the hours are at
                                 // characters 0 and 1 and the minutes at characters 3 and 4. If a
                                 // part cannot be parsed it stays 0.
-                                w1 = Convert.ToInt32(was.Substring(0, 2));
+                                wStunde = Convert.ToInt32(was.Substring(0, 2));
                             }
                             catch
                             {
                             }
                             try
                             {
-                                w2 = Convert.ToInt32(was.Substring(3, 2));
+                                wMinute = Convert.ToInt32(was.Substring(3, 2));
                             }
                             catch
                             {
@@ -670,7 +668,7 @@ namespace DALNOREX
                             // Only the time of day matters, so a placeholder date is used. Hours
                             // above 23 or minutes above 59 throw here, and the outer handler shows
                             // the error instead of saving it.
-                            DateTime wruf = new DateTime(1, 1, 1, w1, w2, 0);
+                            DateTime wruf = new DateTime(1, 1, 1, wStunde, wMinute, 0);
                             rw["Weckzeit"] = wruf.ToString();
                             rw["WR_Meldung"] = "Weckruf Störung (Status = " + wstat.ToString() + ") " + wruf.ToString("HH:mm");
                             rw["W_Aktuell"] = false.ToString();
@@ -680,17 +678,17 @@ namespace DALNOREX
                             }
                             break;
                         case 50:
-                            // zzz starts at 3, so a was value that cannot be parsed is stored as
+                            // zustand starts at 3, so a was value that cannot be parsed is stored as
                             // "nicht OK".
-                            int zzz = 3;
+                            int zustand = 3;
                             try
                             {
-                                zzz = Convert.ToInt32(was);
+                                zustand = Convert.ToInt32(was);
                             }
                             catch
                             {
                             }
-                            switch (zzz)
+                            switch (zustand)
                             {
                                 case 0:
                                     rw["ZiZustand"] = "gereinigt";
