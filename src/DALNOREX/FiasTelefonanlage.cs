@@ -25,7 +25,6 @@ namespace DALNOREX
         /// </summary>
         private bool DatenZuSenden()
         {   
-            DateTime now = System.DateTime.Now;
             datenDa = false;
             
             //die Datenbank wir bei jedem "Mausklick" überprüft, ob etwas zum senden vorhanden ist.
@@ -60,7 +59,6 @@ namespace DALNOREX
                     // further down even if its contents fail to parse, and a malformed order is
                     // not tried again.
                     datenDa = true;
-                    now = System.DateTime.Now;
 
                     try{
                         // einlesen des datensatzes
@@ -76,11 +74,6 @@ namespace DALNOREX
                         // Sequence number wraps within 0..999, e.g. 999 + 1 becomes 0.
                         DALNOREX_Mainform.LaufendeNr++;
                         DALNOREX_Mainform.LaufendeNr %= 1000;
-                        string zeit;
-                        int z = W_Zeitpunkt.Hour;
-                        // Wake-up time as four digits "HHmm", e.g. 07:05 gives "0705".
-                        zeit = z.ToString("d2") + W_Zeitpunkt.Minute.ToString("d2");
-
                         try{
                             if (Para_1.Length > 0) Convert.ToInt32(Para_1);
                         }catch{}
@@ -206,14 +199,13 @@ namespace DALNOREX
                 bool nstVorhanden = false;
 
                 // Datentabelle mit allein benötigten Datensätzen füllen, die aus der Datenbank gelesen werden 
-                Int32 NumRows = TabelleNstDataAdapter.Fill(GDEOBIDataSet.TabelleNst);
-                // NumRows is reused as the row index. After the loop it points at the matching row
-                // or, when none matched, equals Count. That is exactly the index the new row gets
-                // when it is added below.
-                NumRows = 0;
-                for (; NumRows < GDEOBIDataSet.TabelleNst.Count; NumRows++)
+                TabelleNstDataAdapter.Fill(GDEOBIDataSet.TabelleNst);
+                // After the loop NstIndex points at the matching row or, when none matched, equals
+                // Count. That is exactly the index the new row gets when it is added below.
+                Int32 NstIndex = 0;
+                for (; NstIndex < GDEOBIDataSet.TabelleNst.Count; NstIndex++)
                 {
-                    if (GDEOBIDataSet.TabelleNst[NumRows].Nst == Nst)
+                    if (GDEOBIDataSet.TabelleNst[NstIndex].Nst == Nst)
                     {
                         //Nebenstelle existiert schon
                         nstVorhanden = true;
@@ -248,10 +240,10 @@ namespace DALNOREX
 
                 }
 
-                // Every branch below relies on NumRows pointing at this extension's row.
+                // Every branch below relies on NstIndex pointing at this extension's row.
                 if ("WA" == was)
                 {
-                    dr = GDEOBIDataSet.TabelleNst.Rows[NumRows];
+                    dr = GDEOBIDataSet.TabelleNst.Rows[NstIndex];
                     dr["WeckZeit"] = System.DateTime.Now.ToString();
                     if (Antwort == "OK")
                         DALNOREX_Mainform.Meldung("Weckruf angenommen von Nst. " + Nst.ToString(), DALNOREX_Mainform.Conf.WeckRufDatenAnz);
@@ -262,7 +254,7 @@ namespace DALNOREX
                 }
                 else if ("WR" == was)
                 {
-                    dr = GDEOBIDataSet.TabelleNst.Rows[NumRows];
+                    dr = GDEOBIDataSet.TabelleNst.Rows[NstIndex];
                     // Inserting at 4 before 2 keeps the first offset valid. "063000" becomes
                     // "0630:00" and then "06:30:00". An answer shorter than 4 characters throws
                     // and ends in the outer message box.
@@ -275,7 +267,7 @@ namespace DALNOREX
                 }
                 else if ("WC" == was)
                 {
-                    dr = GDEOBIDataSet.TabelleNst.Rows[NumRows];
+                    dr = GDEOBIDataSet.TabelleNst.Rows[NstIndex];
                     Antwort = Antwort.Insert(4, ":");
                     Antwort = Antwort.Insert(2, ":");
                     dr["WeckZeit"] = Antwort;
@@ -285,30 +277,30 @@ namespace DALNOREX
                 }
                 else if ("RE" == was)
                 {
-                    Int32 Antwor;
+                    Int32 Zustand;
                     try
                     {
                         // A status code that is not a number is reported and the method returns.
                         // TabelleNst is then not written back, which drops an extension row
                         // created just above.
-                        Antwor = Convert.ToInt32(Antwort);
+                        Zustand = Convert.ToInt32(Antwort);
                     }
                     catch
                     {
                         DALNOREX_Mainform.Meldung(" dieser Datensatz wird nicht behandelt. -> " + was, true);
                         return;
                     }
-                    dr = GDEOBIDataSet.TabelleNst.Rows[NumRows];
+                    dr = GDEOBIDataSet.TabelleNst.Rows[NstIndex];
 
                     // The four status codes are configurable. An unknown code leaves ZiZustand
                     // unchanged, yet the status message below is still shown.
-                    if (DALNOREX_Mainform.Conf.ZiZu0 == Antwor)
+                    if (DALNOREX_Mainform.Conf.ZiZu0 == Zustand)
                         dr["ZiZustand"] = "gereinigt";
-                    else if (DALNOREX_Mainform.Conf.ZiZu1 == Antwor)
+                    else if (DALNOREX_Mainform.Conf.ZiZu1 == Zustand)
                         dr["ZiZustand"] = "n. gereinigt";
-                    else if (DALNOREX_Mainform.Conf.ZiZu2 == Antwor)
+                    else if (DALNOREX_Mainform.Conf.ZiZu2 == Zustand)
                         dr["ZiZustand"] = "geprüft";
-                    else if (DALNOREX_Mainform.Conf.ZiZu3 == Antwor)
+                    else if (DALNOREX_Mainform.Conf.ZiZu3 == Zustand)
                         dr["ZiZustand"] = "nicht OK";
                     else
                         DALNOREX_Mainform.Meldung("FIAS dieser Zimmerzustand Code(" + Antwort + ") ist nicht gültig.", false);
@@ -320,10 +312,10 @@ namespace DALNOREX
                     DALNOREX_Mainform.Meldung(ZeileGefunden, false);   // zeige telefonada
 
                     Int32 temp = 0;
-                    Int32 gewaehlt = 0;
-                    Int32 Extra = 0;
-                    Double EEPvarss = 0;
-                    bool praktiX = false;
+                    Int32 Einheiten = 0;
+                    Int32 AccountCode = 0;
+                    Double Kosten = 0;
+                    bool isGast = false;
 
                     try
                     {
@@ -408,23 +400,23 @@ namespace DALNOREX
 
                         try
                         {
-                            gewaehlt = Convert.ToInt32(ZeileGefunden.Substring(30,4));
+                            Einheiten = Convert.ToInt32(ZeileGefunden.Substring(30,4));
                         }
                         catch
                         {
-                            gewaehlt = 0;
+                            Einheiten = 0;
                         }
-                        string Gesprach;
+                        string Dauer;
                         try
                         {
                             // Duration is h:mm:ss built from columns 24..28, e.g. "10530" gives
                             // "1:05:30".
-                            Gesprach = ZeileGefunden.Substring(24,1) + ":" + ZeileGefunden.Substring(25,2) + ":" + ZeileGefunden.Substring(27,2);
+                            Dauer = ZeileGefunden.Substring(24,1) + ":" + ZeileGefunden.Substring(25,2) + ":" + ZeileGefunden.Substring(27,2);
                         }
                         catch
                         {
                             DALNOREX_Mainform.Meldung("Fehler beim umwandeln Gesp.Dauer", true);
-                            Gesprach = "00000";
+                            Dauer = "00000";
                         }
 
 
@@ -447,99 +439,99 @@ namespace DALNOREX
                         wert = ZeileGefunden.Substring(91,11).Replace(".", ",");
                         try
                         {
-                            EEPvarss = Convert.ToDouble(wert);
+                            Kosten = Convert.ToDouble(wert);
                         }
                         catch
                         {
-                            EEPvarss = 0;
+                            Kosten = 0;
                         }
                         try
                         {
                             // Account code (columns 63..66). When it names another existing
                             // extension, the charge is booked there instead.
-                            Extra = Convert.ToInt32(ZeileGefunden.Substring(63,4));
+                            AccountCode = Convert.ToInt32(ZeileGefunden.Substring(63,4));
                         }
                         catch
                         {
-                            Extra = 0;
+                            AccountCode = 0;
                         }
 
-                        dr = GDEOBIDataSet.TabelleNst.Rows[NumRows];
+                        dr = GDEOBIDataSet.TabelleNst.Rows[NstIndex];
 
                         // weiterleiten von Gebühren
-                        if ((Extra > 0) && (DALNOREX_Mainform.Conf.Ktrasf > 0))
+                        if ((AccountCode > 0) && (DALNOREX_Mainform.Conf.Ktrasf > 0))
                         {
-                            bool ntvorh = false;
-                            NumRows = 0;
-                            for (; NumRows < GDEOBIDataSet.TabelleNst.Count; NumRows++)
+                            bool AccountVorhanden = false;
+                            NstIndex = 0;
+                            for (; NstIndex < GDEOBIDataSet.TabelleNst.Count; NstIndex++)
                             {
-                                if (GDEOBIDataSet.TabelleNst[NumRows].Nst == Extra)
+                                if (GDEOBIDataSet.TabelleNst[NstIndex].Nst == AccountCode)
                                 {
                                     //Nebenstelle existiert schon
-                                    ntvorh = true;
+                                    AccountVorhanden = true;
                                     break;
                                 }
                             }
-                            if (ntvorh)
+                            if (AccountVorhanden)
                             {
-                                if ((DALNOREX_Mainform.Conf.Ktrasf > 1) || (!praktiX))
+                                if ((DALNOREX_Mainform.Conf.Ktrasf > 1) || (!isGast))
                                 {
-                                    dr = GDEOBIDataSet.TabelleNst.Rows[NumRows];
+                                    dr = GDEOBIDataSet.TabelleNst.Rows[NstIndex];
                                     // The dialled number is prefixed with the originating
                                     // extension, e.g. "(101)0041...". Nst is switched so that the
                                     // call record and the messages below refer to the account
                                     // extension.
                                     Rufnummer = "(" + Nst.ToString() + ")" + Rufnummer;
-                                    Nst = Extra;
+                                    Nst = AccountCode;
                                 }
                             }
                             else
-                                DALNOREX_Mainform.Meldung("Nst." + Nst.ToString() + " Fehler! Account Code = " + Extra.ToString(), true);
+                                DALNOREX_Mainform.Meldung("Nst." + Nst.ToString() + " Fehler! Account Code = " + AccountCode.ToString(), true);
                         }
-                        Double anz;
+                        Double KostenPP;
                         try
                         {
-                            anz = Convert.ToDouble(dr["KostenPP"].ToString());
+                            KostenPP = Convert.ToDouble(dr["KostenPP"].ToString());
                         }
                         catch
                         {
-                            anz = 0;
+                            KostenPP = 0;
                         }
-                        Double alt;
+                        Double GesKosten;
                         try
                         {
-                            alt = Convert.ToDouble(dr["GesKosten"].ToString());
+                            GesKosten = Convert.ToDouble(dr["GesKosten"].ToString());
                         }
                         catch
                         {
-                            alt = 0;
+                            GesKosten = 0;
                         }
 
-                        int anzahl;
+                        int GesEinheiten;
                         try
                         {
-                            anzahl = Convert.ToInt32(dr["Einheiten"].ToString());
+                            GesEinheiten = Convert.ToInt32(dr["Einheiten"].ToString());
                         }
                         catch
                         {
-                            anzahl = 0;
+                            GesEinheiten = 0;
                         }
 
                         // When the switch sends no unit count, units are derived from the cost,
                         // e.g. 1.20 / KostenPP 0.20 = 6. Convert.ToInt32 rounds halves to even.
                         // Either way the running total grows by units times the per-unit price
                         // of the row.
-                        if (gewaehlt == 0)
-                            gewaehlt = Convert.ToInt32(EEPvarss / DALNOREX_Mainform.Conf.KostenPP);
-                        alt = alt + anz * gewaehlt;
+                        if (Einheiten == 0)
+                            Einheiten = Convert.ToInt32(Kosten / DALNOREX_Mainform.Conf.KostenPP);
+                        GesKosten = GesKosten + KostenPP * Einheiten;
                         // Records with zero units update nothing and write no call entry.
-                        if (gewaehlt > 0)
+                        if (Einheiten > 0)
                         {
                             // The booked cost is recomputed from the row's per-unit price,
                             // replacing the cost sent by the switch.
-                            EEPvarss = anz * gewaehlt;
-                            dr["GesKosten"] = alt;
-                            dr["Einheiten"] = (anzahl + gewaehlt).ToString();
+                            Kosten = KostenPP * Einheiten;
+                            dr["GesKosten"] = GesKosten;
+                            dr["Einheiten"] = (GesEinheiten + Einheiten).ToString();
 
 
 
@@ -556,34 +548,34 @@ namespace DALNOREX
                             cmd = new System.Data.OleDb.OleDbCommand(sqlStr, TabelleNstconnection);
                             cmd.Parameters.AddWithValue("@Nst", Nst);
                             cmd.Parameters.AddWithValue("@Wann", wann.ToString());
-                            cmd.Parameters.AddWithValue("@Dauer", Gesprach + " ");
+                            cmd.Parameters.AddWithValue("@Dauer", Dauer + " ");
                             cmd.Parameters.AddWithValue("@Rufnummer", Rufnummer);
-                            cmd.Parameters.AddWithValue("@Kosten", EEPvarss.ToString("0.00"));
+                            cmd.Parameters.AddWithValue("@Kosten", Kosten.ToString("0.00"));
                             cmd.ExecuteNonQuery();
 
-                            bool CheckOut;
+                            bool Gast;
                             try
                             {
-                                CheckOut = Convert.ToBoolean(dr["Gast"].ToString());
+                                Gast = Convert.ToBoolean(dr["Gast"].ToString());
                             }
                             catch
                             {
-                                CheckOut = false;
+                                Gast = false;
                             }
 
                             // Only extensions flagged as guest rooms are checked. The message is
                             // raised when such a room has charges while not checked in.
-                            if (CheckOut == true)
+                            if (Gast == true)
                             {
                                 try
                                 {
-                                    CheckOut = Convert.ToBoolean(dr["Eingecheckt"].ToString());
+                                    Gast = Convert.ToBoolean(dr["Eingecheckt"].ToString());
                                 }
                                 catch
                                 {
-                                    CheckOut = false;
+                                    Gast = false;
                                 }
-                                if (CheckOut == false)
+                                if (Gast == false)
                                     DALNOREX_Mainform.Meldung("bei ausgecheckter Nst. " + Nst.ToString() + " sind Kosten angefallen.", false);
                             }
 
