@@ -64,7 +64,6 @@ namespace DALNOREX
         }
         private bool DatenZuSenden()
         {
-            DateTime now = DateTime.Now;
             datenDa = false;
 
             System.Data.OleDb.OleDbConnection SQL_conn = new System.Data.OleDb.OleDbConnection();
@@ -81,7 +80,6 @@ namespace DALNOREX
                 if(myReader.Read())                                               
                 {
                     datenDa = true;
-                    now = DateTime.Now;
 
                     try
                     {
@@ -91,9 +89,6 @@ namespace DALNOREX
                         string GastName	= myReader["Gastname"].ToString();
                         DateTime W_Zeit = Convert.ToDateTime(myReader["W_Zeit"].ToString());
                         string Para_1 = myReader["Para_1"].ToString();
-                        myReader["Para_2"].ToString();
-                        myReader["Para_3"].ToString();
-                        myReader["Para_4"].ToString();
                         DALNOREX_Mainform.LaufendeNr ++;
                         DALNOREX_Mainform.LaufendeNr %= 1000;
 
@@ -320,12 +315,12 @@ namespace DALNOREX
                             if(Response.Length > 0)
                             {
                                 Response = Response.Trim();
-                                string Temp = Response.Substring(Response.IndexOf('\n')+1,Response.Length-(Response.IndexOf('\n')+1));
+                                string LetzteZeile = Response.Substring(Response.IndexOf('\n')+1,Response.Length-(Response.IndexOf('\n')+1));
 
                                 if(DALNOREX_Mainform.Conf.GspDatenAnz)
-                                    DALNOREX_Mainform.Meldung("V " + Temp,false);
+                                    DALNOREX_Mainform.Meldung("V " + LetzteZeile,false);
 					
-                                if(Temp == "Password:")
+                                if(LetzteZeile == "Password:")
                                 {
                                     WriteTel(DALNOREX_Mainform.Conf.Password + "\r");
                                     if(DALNOREX_Mainform.Conf.SendeDatenAnz)
@@ -347,12 +342,12 @@ namespace DALNOREX
                             if(Response.Length > 0)
                             {
                                 Response = Response.Trim();
-                                string Temp = Response.Substring(Response.IndexOf('\n')+1,Response.Length-(Response.IndexOf('\n')+1));
+                                string LetzteZeile = Response.Substring(Response.IndexOf('\n')+1,Response.Length-(Response.IndexOf('\n')+1));
 
                                 if(DALNOREX_Mainform.Conf.GspDatenAnz)
-                                    DALNOREX_Mainform.Meldung("V " + Temp,false);
+                                    DALNOREX_Mainform.Meldung("V " + LetzteZeile,false);
 					
-                                if(Temp == DALNOREX_Mainform.Conf.VersionP)			
+                                if(LetzteZeile == DALNOREX_Mainform.Conf.VersionP)			
                                 {
                                     DALNOREX_Mainform.Meldung("V Version OK, erfolgreich angemeldet!",false);
                                     WriteTel("\r");
@@ -532,8 +527,8 @@ namespace DALNOREX
                                                 myConnect.ConnectionString = DALNOREX_Mainform.Conf.GDE_Connectionstring;
                                                 myConnect.Open();
                                                 bool NstVorhanden = false;
-                                                int j = myAdapter.Fill(TempDBData.TabelleNst);
-                                                j = 0;
+                                                myAdapter.Fill(TempDBData.TabelleNst);
+                                                int j = 0;
                                                 for( ;j < TempDBData.TabelleNst.Count;j++)
                                                 {
                                                     if(TempDBData.TabelleNst[j].Nst == Nst)
@@ -545,31 +540,30 @@ namespace DALNOREX
 
                                                 if(!NstVorhanden)
                                                 { 
-                                                    DateTime DummyTime = new DateTime();
-                                                    DummyTime = DateTime.Now;
-                                                    System.Data.DataRow loeschRow;
-                                                    loeschRow = TempDBData.TabelleNst.NewRow(); 
-                                                    loeschRow["Nst"] = Nst.ToString();
-                                                    loeschRow["Name"] = DALNOREX_Mainform.Conf.DefName;
-                                                    loeschRow["Kostenstelle"] = DALNOREX_Mainform.Conf.DefKst.ToString();
-                                                    loeschRow["Gast"] = DALNOREX_Mainform.Conf.DefGast.ToString();
-                                                    loeschRow["KostenPP"] = DALNOREX_Mainform.Conf.DefGebPP.ToString();
-                                                    loeschRow["RufUntrdr"] = DALNOREX_Mainform.Conf.DefRu.ToString();
-                                                    loeschRow["GesKosten"] = 0;
-                                                    loeschRow["CheckIn"]   = DummyTime.ToString();
-                                                    loeschRow["CheckOut"] =  DummyTime.ToString();;
-                                                    loeschRow["LastCheckOut"] = DummyTime.ToString();;
-                                                    loeschRow["Eingecheckt"]  = false.ToString();
-                                                    TempDBData.TabelleNst.Rows.Add(loeschRow);		
+                                                    DateTime jetzt = DateTime.Now;
+                                                    System.Data.DataRow neueRow;
+                                                    neueRow = TempDBData.TabelleNst.NewRow(); 
+                                                    neueRow["Nst"] = Nst.ToString();
+                                                    neueRow["Name"] = DALNOREX_Mainform.Conf.DefName;
+                                                    neueRow["Kostenstelle"] = DALNOREX_Mainform.Conf.DefKst.ToString();
+                                                    neueRow["Gast"] = DALNOREX_Mainform.Conf.DefGast.ToString();
+                                                    neueRow["KostenPP"] = DALNOREX_Mainform.Conf.DefGebPP.ToString();
+                                                    neueRow["RufUntrdr"] = DALNOREX_Mainform.Conf.DefRu.ToString();
+                                                    neueRow["GesKosten"] = 0;
+                                                    neueRow["CheckIn"]   = jetzt.ToString();
+                                                    neueRow["CheckOut"] =  jetzt.ToString();
+                                                    neueRow["LastCheckOut"] = jetzt.ToString();
+                                                    neueRow["Eingecheckt"]  = false.ToString();
+                                                    TempDBData.TabelleNst.Rows.Add(neueRow);		
                                                     DALNOREX_Mainform.Meldung("Nst. " + Nst.ToString() + " hinzugefügt.",true);
                                                 }						
 
-                                                System.Data.DataRow RechnungsRow = TempDBData.TabelleNst.Rows[j];
+                                                System.Data.DataRow NstRow = TempDBData.TabelleNst.Rows[j];
 						
                                                 if(Antwort == "0")
-                                                    RechnungsRow["TelZustand"] = "aufgelegt";
+                                                    NstRow["TelZustand"] = "aufgelegt";
                                                 else if(Antwort == "1")
-                                                    RechnungsRow["TelZustand"] = "besetzt";				
+                                                    NstRow["TelZustand"] = "besetzt";				
                                                 else
                                                     DALNOREX_Mainform.Meldung("V  Fehlerhafter Zustand",false);
 
@@ -634,8 +628,7 @@ namespace DALNOREX
 
         private string Head(int Auftrag,int Nst)
         {
-            DateTime now;
-            now = DateTime.Now;
+            DateTime now = DateTime.Now;
             DALNOREX_Mainform.LaufendeNr ++;
             DALNOREX_Mainform.LaufendeNr %= 1000;
 			
