@@ -27,32 +27,32 @@ namespace DALNOREX
 				oleDbConnection.ConnectionString = DALNOREX_Mainform.Conf.GDE_Connectionstring;
 				oleDbConnection.Open();
 
-				string query3;
+				string countQuery;
 				// Status queries (Typ 71) are dropped when more than two jobs are already pending,
 				// unless IsFias is set; other job types are always written.
 				if (this.Typ == 71 && !DALNOREX_Mainform.IsFias)
 				{
-					query3 = "SELECT COUNT(*) FROM TabAuftraege";
-					OleDbCommand cmd1 = new OleDbCommand(query3, oleDbConnection);
-					int anzahlAufträge = Convert.ToInt32(cmd1.ExecuteScalar());
+					countQuery = "SELECT COUNT(*) FROM TabAuftraege";
+					OleDbCommand countCommand = new OleDbCommand(countQuery, oleDbConnection);
+					int anzahlAufträge = Convert.ToInt32(countCommand.ExecuteScalar());
 					if (anzahlAufträge > 2)
 					{
 						return;
 					}
 				}
 				string query = "INSERT INTO TabAuftraege (Typ,Nst,GastName,W_Zeit,Para_1,Para_2,Para_3,Para_4) VALUES (?,?,?,?,?,?,?,?)";
-				OleDbCommand oleDbCommand3 = new OleDbCommand(query, oleDbConnection);
-				oleDbCommand3.Parameters.AddWithValue("@Typ", this.Typ);
-				oleDbCommand3.Parameters.AddWithValue("@Nst", this.Nst);
-				oleDbCommand3.Parameters.AddWithValue("@GastName", this.Name ?? "");
+				OleDbCommand insertCommand = new OleDbCommand(query, oleDbConnection);
+				insertCommand.Parameters.AddWithValue("@Typ", this.Typ);
+				insertCommand.Parameters.AddWithValue("@Nst", this.Nst);
+				insertCommand.Parameters.AddWithValue("@GastName", this.Name ?? "");
 				// W_Zeit is stored as text with a trailing space, in the current culture's date
 				// format.
-				oleDbCommand3.Parameters.AddWithValue("@W_Zeit", this.Zeit.ToString() + " ");
-				oleDbCommand3.Parameters.AddWithValue("@Para_1", this.Para1 ?? "");
-				oleDbCommand3.Parameters.AddWithValue("@Para_2", this.Para2 ?? "");
-				oleDbCommand3.Parameters.AddWithValue("@Para_3", this.Para3 ?? "");
-				oleDbCommand3.Parameters.AddWithValue("@Para_4", this.Para4 ?? "");
-				oleDbCommand3.ExecuteNonQuery();
+				insertCommand.Parameters.AddWithValue("@W_Zeit", this.Zeit.ToString() + " ");
+				insertCommand.Parameters.AddWithValue("@Para_1", this.Para1 ?? "");
+				insertCommand.Parameters.AddWithValue("@Para_2", this.Para2 ?? "");
+				insertCommand.Parameters.AddWithValue("@Para_3", this.Para3 ?? "");
+				insertCommand.Parameters.AddWithValue("@Para_4", this.Para4 ?? "");
+				insertCommand.ExecuteNonQuery();
 			}
 			catch (Exception ex)
 			{
@@ -187,21 +187,21 @@ namespace DALNOREX
 				this.Name = "";
 				// Compares times as minutes since midnight; a wake-up time earlier than now is
 				// moved to tomorrow, e.g. 06:30 set at 22:15 gives 390 < 1335, so next day.
-				int num = stunde * 60 + minute;
-				int num2 = DateTime.Now.Hour * 60;
+				int weckMinuten = stunde * 60 + minute;
+				int jetztMinuten = DateTime.Now.Hour * 60;
 				DateTime now = DateTime.Now;
-				DateTime now2;
-				if (num < num2 + now.Minute)
+				DateTime weckTag;
+				if (weckMinuten < jetztMinuten + now.Minute)
 				{
 					now = DateTime.Now;
-					now2 = now.AddDays(1.0);
+					weckTag = now.AddDays(1.0);
 				}
 				else
 				{
-					now2 = DateTime.Now;
+					weckTag = DateTime.Now;
 				}
 				// Seconds are zeroed so the call fires on the exact minute.
-				this.Zeit = new DateTime(now2.Year, now2.Month, now2.Day, stunde, minute, 0);
+				this.Zeit = new DateTime(weckTag.Year, weckTag.Month, weckTag.Day, stunde, minute, 0);
 				this.bildeSatz();
 				DALNOREX_Mainform.Meldung("Nst " + nst.ToString() + " Weckruf gesetzt." + stunde.ToString() + ":" + minute.ToString(), DALNOREX_Mainform.Conf.WeckRufDatenAnz);
 			}
@@ -216,13 +216,7 @@ namespace DALNOREX
 				this.Name = "";
 				this.Zeit = DateTime.Now;
 				this.bildeSatz();
-				DALNOREX_Mainform.Meldung(string.Concat(new string[]
-				{
-					"Nst ",
-					nst.ToString(),
-					" Weckruf gelöscht um ",
-					this.Zeit.ToString("HH:mm")
-				}), DALNOREX_Mainform.Conf.WeckRufDatenAnz);
+				DALNOREX_Mainform.Meldung("Nst " + nst.ToString() + " Weckruf gelöscht um " + this.Zeit.ToString("HH:mm"), DALNOREX_Mainform.Conf.WeckRufDatenAnz);
 			}
 			return true;
 		}

@@ -15,14 +15,14 @@ namespace DALNOREX
 		/// </summary>
 		public string Version()
 		{
-			string result = "";
+			string abfrage = "";
 			string dataSource = DALNOREX_Mainform.Conf.GDE_Connectionstring;
 			string connectionstring = DALNOREX_Mainform.Conf.GDE_Connectionstring;
 			// If "Source=" is absent, IndexOf returns -1 and startIndex becomes 6, so the prefix
 			// cut keeps six characters of the string.
 			int startIndex 
 				= dataSource.IndexOf("Source=", 0) + "Source=".Length;
-			int num;
+			int ende;
 			// The settings after the path, from its ';' on, are kept.
 			string rest = ";";
 			try
@@ -31,9 +31,9 @@ namespace DALNOREX
 					= dataSource.Remove(0, startIndex);
 				// Without a ';' after the path, Substring throws and the default Jet path is used
 				// instead.
-				num = dataSource.IndexOf(";", 0);
-				rest = dataSource.Substring(num);
-				dataSource = dataSource.Substring(0, num);
+				ende = dataSource.IndexOf(";", 0);
+				rest = dataSource.Substring(ende);
+				dataSource = dataSource.Substring(0, ende);
 				dataSource = dataSource.Replace(";", "");
 				// Keeps everything up to and including "Source=" so the chosen path can be
 				// appended.
@@ -51,16 +51,15 @@ namespace DALNOREX
 					+ "\\GDEOBI.mdb";
 			}
 
-			FileInfo connectionInfo = new FileInfo(dataSource);
+			FileInfo datenbankDatei = new FileInfo(dataSource);
 
 			DialogResult rc = DialogResult.None;
-			if (!connectionInfo.Exists)
+			if (!datenbankDatei.Exists)
 			{
 				OpenFileDialog fileLoc = new OpenFileDialog();
 				fileLoc.Title 
 					= "Geben Sie den Datenbanknamen ein.";
 				fileLoc.CheckFileExists = true;
-				_ = fileLoc.InitialDirectory;
 				fileLoc.InitialDirectory 
 					= DALNOREX_Mainform.Pfad;
 				fileLoc.DefaultExt = "mdb";
@@ -83,9 +82,9 @@ namespace DALNOREX
 				+ "; Persist Security Info = True" + rest.Replace("; Persist Security Info = True", "");
 			OleDbConnection oleDbConnection 
 				= new OleDbConnection();
-			result = "SELECT * FROM Tab_Version";
+			abfrage = "SELECT * FROM Tab_Version";
 			OleDbCommand oleDbCommand 
-				= new OleDbCommand(result, oleDbConnection);
+				= new OleDbCommand(abfrage, oleDbConnection);
 			try
 			{
 				oleDbConnection.ConnectionString 
@@ -101,8 +100,7 @@ namespace DALNOREX
 				}
 				else
 				{
-					DateTime now = default(DateTime);
-					now = DateTime.Now;
+					DateTime now = DateTime.Now;
 					this.myVersion 
 						= Convert.ToInt32(
 							DALNOREX_Mainform.Version.Substring(
@@ -111,9 +109,9 @@ namespace DALNOREX
 					string query 
 						= "INSERT INTO Tab_Version (Version,Datum) VALUES (" 
 						+ this.myVersion + ",'" + now + " ')";
-					OleDbCommand oleDbCommand2 
+					OleDbCommand insertCommand 
 						= new OleDbCommand(query, oleDbConnection);
-					oleDbCommand2.ExecuteNonQuery();
+					insertCommand.ExecuteNonQuery();
 				}
 				oleDbDataReader.Close();
 				DALNOREX_Mainform.DBOK = true;
