@@ -14,7 +14,7 @@ namespace DALNOREX
     public class ApplicationSettings
     {
         /// <summary>
-        /// Set to true by the constructor and never reset in the shown code, so SaveAppSettings
+        /// Set to true by the constructor and never reset, so SaveAppSettings
         /// always writes the file and returns true unless the write fails.
         /// </summary>
         private bool appSettingsChanged;
@@ -177,10 +177,7 @@ namespace DALNOREX
                     result = true;
                   
                     // Each field is copied by hand, so a new public field is only restored from
-                    // the file if an assignment is added here as well. IG_ADRESS and IG_BEF_PORT
-                    // are copied, but the shown copy list has no line for IG_CDR_PORT's
-                    // counterpart in reverse order only; every public field should be checked
-                    // against this list.
+                    // the file if an assignment is added here as well.
                     LizenzText = s.LizenzText;
                     Lizenznummer = s.Lizenznummer;
                     LogPfad = s.LogPfad;
