@@ -93,28 +93,28 @@ namespace DALNOREX
                 {
                     try
                     {
-                        ReportSumRe reportDocument1 = new ReportSumRe();
-                        reportDocument1.PrintOptions.PrinterName = DALNOREX_Mainform.Drucker;
-                        reportDocument1.Refresh();
+                        ReportSumRe sumReport = new ReportSumRe();
+                        sumReport.PrintOptions.PrinterName = DALNOREX_Mainform.Drucker;
+                        sumReport.Refresh();
                         // Same header height as the viewer path for SUM_RECH.
-                        reportDocument1.Section1.Height = DALNOREX_Mainform.Conf.KopfHoehe;
-                        CrystalReportViewer crystalReportViewer2 = new CrystalReportViewer();
-                        crystalReportViewer2.RefreshReport();
-                        crystalReportViewer2.ReportSource = reportDocument1;
-                        reportDocument1.SetParameterValue("Kopf1", DALNOREX_Mainform.Conf.Kopf1);
-                        reportDocument1.SetParameterValue("Kopf2", DALNOREX_Mainform.Conf.Kopf2);
-                        reportDocument1.SetParameterValue("Fus", DALNOREX_Mainform.Conf.Fus);
-                        reportDocument1.SetParameterValue("Nst", this.Nst);
-                        reportDocument1.SetParameterValue("GastName", this.Name_);
-                        reportDocument1.SetParameterValue("Plz", this.Plz);
-                        reportDocument1.SetParameterValue("Ort", this.Ort);
-                        reportDocument1.SetParameterValue("Adresse", this.Adresse);
-                        reportDocument1.SetParameterValue("ChinDate", this.ChinDat);
-                        reportDocument1.SetParameterValue("Kosten", this.Kosten + " €");
+                        sumReport.Section1.Height = DALNOREX_Mainform.Conf.KopfHoehe;
+                        CrystalReportViewer druckViewer = new CrystalReportViewer();
+                        druckViewer.RefreshReport();
+                        druckViewer.ReportSource = sumReport;
+                        sumReport.SetParameterValue("Kopf1", DALNOREX_Mainform.Conf.Kopf1);
+                        sumReport.SetParameterValue("Kopf2", DALNOREX_Mainform.Conf.Kopf2);
+                        sumReport.SetParameterValue("Fus", DALNOREX_Mainform.Conf.Fus);
+                        sumReport.SetParameterValue("Nst", this.Nst);
+                        sumReport.SetParameterValue("GastName", this.Name_);
+                        sumReport.SetParameterValue("Plz", this.Plz);
+                        sumReport.SetParameterValue("Ort", this.Ort);
+                        sumReport.SetParameterValue("Adresse", this.Adresse);
+                        sumReport.SetParameterValue("ChinDate", this.ChinDat);
+                        sumReport.SetParameterValue("Kosten", this.Kosten + " €");
                         // One copy, not collated; start and end page 0 print all pages.
-                        reportDocument1.PrintToPrinter(1, false, 0, 0);
-                        reportDocument1.Close();
-                        crystalReportViewer2.Dispose();
+                        sumReport.PrintToPrinter(1, false, 0, 0);
+                        sumReport.Close();
+                        druckViewer.Dispose();
                         DALNOREX_Mainform.Meldung("Sum. Rechnung für Nst. " + this.Nst + " gedruckt.", false);
                     }
                     catch
@@ -122,8 +122,8 @@ namespace DALNOREX
                         // Any failure while building or printing lands here and is logged with the
                         // error flag. The default button is No, so Enter keeps the remaining jobs.
                         DALNOREX_Mainform.Meldung("Fehler bei Rechnungsdruck für Nst. " + this.Nst + " gedruckt.", true);
-                        DialogResult result = MessageBox.Show("Wollen Sie den Druckauftrag abbrechen ??", "Fehler beim Ausdruck.", MessageBoxButtons.YesNo, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button2);
-                        if (result == DialogResult.Yes)
+                        DialogResult antwort = MessageBox.Show("Wollen Sie den Druckauftrag abbrechen ??", "Fehler beim Ausdruck.", MessageBoxButtons.YesNo, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button2);
+                        if (antwort == DialogResult.Yes)
                         {
                             // Clearing AusgewNst drops the extensions still waiting to be printed.
                             DALNOREX_Mainform.AusgewNst.Clear();
@@ -139,35 +139,35 @@ namespace DALNOREX
                 {
                     try
                     {
-                        ReportDetRe reportDocument2 = new ReportDetRe();
-                        reportDocument2.PrintOptions.PrinterName = DALNOREX_Mainform.Drucker;
-                        reportDocument2.Refresh();
+                        ReportDetRe detReport = new ReportDetRe();
+                        detReport.PrintOptions.PrinterName = DALNOREX_Mainform.Drucker;
+                        detReport.Refresh();
                         // Same header height and data set as the viewer path for DET_RECH.
-                        reportDocument2.Section1.Height = DALNOREX_Mainform.Conf.KopfHoehe;
-                        reportDocument2.SetDataSource(this.ds);
-                        CrystalReportViewer crystalReportViewer3 = new CrystalReportViewer();
-                        crystalReportViewer3.RefreshReport();
-                        crystalReportViewer3.ReportSource = reportDocument2;
-                        reportDocument2.SetParameterValue("Kopf1", DALNOREX_Mainform.Conf.Kopf1);
-                        reportDocument2.SetParameterValue("Kopf2", DALNOREX_Mainform.Conf.Kopf2);
-                        reportDocument2.SetParameterValue("Fus", DALNOREX_Mainform.Conf.Fus);
-                        reportDocument2.SetParameterValue("Nst", this.Nst);
-                        reportDocument2.SetParameterValue("GastName", this.Name_);
-                        reportDocument2.SetParameterValue("Plz", this.Plz);
-                        reportDocument2.SetParameterValue("Ort", this.Ort);
-                        reportDocument2.SetParameterValue("Adresse", this.Adresse);
-                        reportDocument2.SetParameterValue("ChinDate", this.ChinDat);
-                        reportDocument2.SetParameterValue("Kosten", this.Kosten + " €");
-                        reportDocument2.PrintToPrinter(1, false, 0, 0);
-                        reportDocument2.Close();
-                        crystalReportViewer3.Dispose();
+                        detReport.Section1.Height = DALNOREX_Mainform.Conf.KopfHoehe;
+                        detReport.SetDataSource(this.ds);
+                        CrystalReportViewer druckViewer = new CrystalReportViewer();
+                        druckViewer.RefreshReport();
+                        druckViewer.ReportSource = detReport;
+                        detReport.SetParameterValue("Kopf1", DALNOREX_Mainform.Conf.Kopf1);
+                        detReport.SetParameterValue("Kopf2", DALNOREX_Mainform.Conf.Kopf2);
+                        detReport.SetParameterValue("Fus", DALNOREX_Mainform.Conf.Fus);
+                        detReport.SetParameterValue("Nst", this.Nst);
+                        detReport.SetParameterValue("GastName", this.Name_);
+                        detReport.SetParameterValue("Plz", this.Plz);
+                        detReport.SetParameterValue("Ort", this.Ort);
+                        detReport.SetParameterValue("Adresse", this.Adresse);
+                        detReport.SetParameterValue("ChinDate", this.ChinDat);
+                        detReport.SetParameterValue("Kosten", this.Kosten + " €");
+                        detReport.PrintToPrinter(1, false, 0, 0);
+                        detReport.Close();
+                        druckViewer.Dispose();
                         DALNOREX_Mainform.Meldung("Det. Rechnung für Nst. " + this.Nst + " gedruckt.", false);
                     }
                     catch
                     {
                         DALNOREX_Mainform.Meldung("Fehler bei Rechnungsdruck für Nst. " + this.Nst + "!", true);
-                        DialogResult result2 = MessageBox.Show("Wollen Sie den Druckauftrag abbrechen ??", "Fehler beim Ausdruck.", MessageBoxButtons.YesNo, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button2);
-                        if (result2 == DialogResult.Yes)
+                        DialogResult antwort = MessageBox.Show("Wollen Sie den Druckauftrag abbrechen ??", "Fehler beim Ausdruck.", MessageBoxButtons.YesNo, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button2);
+                        if (antwort == DialogResult.Yes)
                         {
                             DALNOREX_Mainform.AusgewNst.Clear();
                         }
@@ -188,13 +188,13 @@ namespace DALNOREX
         /// </summary>
         private void AddParam(string Param, string text)
         {
-            ParameterDiscreteValue parameterDiscreteValue1 = new ParameterDiscreteValue();
-            ParameterField parameterField1 = new ParameterField();
+            ParameterDiscreteValue wert = new ParameterDiscreteValue();
+            ParameterField feld = new ParameterField();
             this.crystalReportViewer1.ParameterFieldInfo = new ParameterFields();
-            parameterField1.Name = Param;
-            parameterDiscreteValue1.Value = text;
-            parameterField1.CurrentValues.Add(parameterDiscreteValue1);
-            this.myFields.Add(parameterField1);
+            feld.Name = Param;
+            wert.Value = text;
+            feld.CurrentValues.Add(wert);
+            this.myFields.Add(feld);
             this.crystalReportViewer1.ReportSource = this.ReportSumRe;
         }
     }
